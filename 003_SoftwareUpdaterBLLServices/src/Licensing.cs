@@ -25,7 +25,9 @@ namespace SoftwareUpdater.BLL.Services
         public Licensing(ISoftwareUpdaterLogger logger)
         {
             _logger = logger;
-            _licensingManager = new LicensingManager(AccConnectApiUrl, AccConnectApiWebSocketUrl);
+            // The settings DALROTIA_API_URL and DALROTIA_WEBSOCKET_URL point at another backend.
+            _licensingManager = new LicensingManager(Environment.GetEnvironmentVariable("DALROTIA_API_URL") ?? AccConnectApiUrl,
+                                                     Environment.GetEnvironmentVariable("DALROTIA_WEBSOCKET_URL") ?? AccConnectApiWebSocketUrl);
             _licensingManager.OnLog += (log) => _logger.Info(log);
             _logger.Info($"Licensig manager created. ApiUrl = {_licensingManager.ApiUrl}, WebSocket Url = {_licensingManager.WebSocketUrl}");
         }

@@ -1,0 +1,8 @@
+namespace SoftwareUpdater.Models.Enums
+{
+    public enum ColorSchemeSelected
+    {
+        FreeColorScheme = 0,
+        ProColorScheme = 1
+    }
+}

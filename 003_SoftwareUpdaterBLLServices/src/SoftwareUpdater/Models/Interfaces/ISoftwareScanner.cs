@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using SoftwareUpdater.Models.Entities;
+
+namespace SoftwareUpdater.Models.Interfaces
+{
+    public interface ISoftwareScanner
+    {
+        List<Software> Scan();
+    }
+}
