@@ -172,7 +172,8 @@ namespace SoftwareUpdater.BLL.Services
             string sessionIdString = _logger.GetNexSesssionId();
             _logger.Info(sessionIdString, $"Running {installerPath}");
 
-            var result = _terminal.ExecuteCommand("open", installerPath, false, null, false, false);
+            // Quoted, so an installer path with spaces stays one argument.
+            var result = _terminal.ExecuteCommand("open", "\"" + installerPath + "\"", false, null, false, false);
 
             if (!string.IsNullOrEmpty(result.StandardError))
             {
