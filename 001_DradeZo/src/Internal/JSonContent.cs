@@ -21,9 +21,9 @@ namespace DradeZo.Internal
         protected override Task SerializeToStreamAsync(Stream stream, TransportContext context)
         {
             return Task.Run(() => {
-                // Disposing the writer also disposes the request stream, and the writer's default
-                // encoding is UTF-8 without a BOM.
-                using (StreamWriter writer = new StreamWriter(stream))
+                // The request stream is left open for the handler, and the encoding is UTF-8
+                // without a BOM.
+                using (StreamWriter writer = new StreamWriter(stream, new UTF8Encoding(false), 1024, true))
                 {
                     writer.Write(JSonString);
                 }
