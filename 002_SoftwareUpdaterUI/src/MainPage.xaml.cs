@@ -1,6 +1,5 @@
 using SoftwareUpdater.BLL.Telemetry;
 using SoftwareUpdater.Models.Entities;
-using SoftwareUpdater.UI.Managers;
 using SoftwareUpdater.UI.ViewModels;
 using Xamarin.Forms.Xaml;
 using System;
@@ -15,7 +14,6 @@ using Command = System.Windows.Input.ICommand;
 
 namespace SoftwareUpdater.UI
 {
-    [XamlFilePath("MainPage.xaml")]
     public partial class MainPage : ContentPage, IView
 
     {

@@ -63,14 +63,14 @@ namespace SoftwareUpdater.Tests
             return output;
         }
 
-        public static void WaitFor(Func<bool> condition, int timeoutMs = 20000)
+        public static void WaitFor(Func<bool> condition, int timeoutMs = 20000, int pollMs = 50)
         {
             var watch = Stopwatch.StartNew();
             while (!condition())
             {
                 if (watch.ElapsedMilliseconds > timeoutMs)
                     throw new TimeoutException("Condition not met in time");
-                Thread.Sleep(50);
+                Thread.Sleep(pollMs);
             }
         }
     }

@@ -129,7 +129,7 @@ namespace SoftwareUpdater.UI.ViewModels
         /// The software type is kept as an enum next to AppTypeText and AppTypeIcon. Nothing here
         /// keeps the three in step.
         /// </summary>
-        public Models.Enums.SoftwareType SoftwareType { get; set; }
+        public SoftwareUpdater.Models.Enums.SoftwareType SoftwareType { get; set; }
 
         #endregion Public Properties
 

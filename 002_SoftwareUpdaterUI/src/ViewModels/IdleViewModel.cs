@@ -11,7 +11,7 @@ namespace SoftwareUpdater.UI.ViewModels
         #region Private Fields
 
         private string _languageDescription;
-        private Models.Enums.LanguageCode _languageCode;
+        private SoftwareUpdater.Models.Enums.LanguageCode _languageCode;
         private Color _languageColor;
         private Color _backgroundColor;
         private Color _swuTextColor;
@@ -41,7 +41,7 @@ namespace SoftwareUpdater.UI.ViewModels
         /// This is the enum value that identifies the language. LanguageDescription is only the
         /// text shown for it.
         /// </summary>
-        public Models.Enums.LanguageCode LanguageCode
+        public SoftwareUpdater.Models.Enums.LanguageCode LanguageCode
         {
             get
             {

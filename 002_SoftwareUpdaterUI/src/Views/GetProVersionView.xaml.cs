@@ -20,7 +20,6 @@ namespace SoftwareUpdater.UI.Views
     /// This is a separate instance of a view that will not participate
     /// in the regular refresh cycle of other controls
     /// </summary>
-    [XamlFilePath("Views/GetProVersionView.xaml")]
     public partial class GetProVersionView : StackLayout, IView
     {
         private GetProVersionViewModel _viewModel;

@@ -12,7 +12,6 @@ using Xamarin.Forms.Xaml;
 
 namespace SoftwareUpdater.UI.Views
 {
-    [XamlFilePath("Views/HistoryView.xaml")]
     public partial class HistoryView : StackLayout, IView
     {
         private readonly IViewInitializer _viewInitializer;

@@ -12,7 +12,6 @@ using Xamarin.Forms.Xaml;
 
 namespace SoftwareUpdater.UI.Views
 {
-	[XamlFilePath("Views/InstallationsView.xaml")]
 	public partial class InstallationsView : StackLayout
 {
 		private readonly IEventDispatcher _eventsDispatcher;

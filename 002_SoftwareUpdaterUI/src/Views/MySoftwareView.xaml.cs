@@ -11,7 +11,6 @@ using Xamarin.Forms.Xaml;
 
 namespace SoftwareUpdater.UI.Views
 {
-    [XamlFilePath("Views/MySoftwareView.xaml")]
     public partial class MySoftwareView : StackLayout, IView
     {
         private readonly IViewInitializer _viewInitializer;
@@ -252,6 +251,16 @@ namespace SoftwareUpdater.UI.Views
                     _viewModel.ShowThirdPartyList = true;
                 }
             });
+        }
+
+        /// <summary>
+        /// Filters the All list by name; clearing the search brings the whole list back.
+        /// </summary>
+        private void OnSearchTextChanged(object sender, TextChangedEventArgs e)
+        {
+            var text = e.NewTextValue;
+            _viewModel.AllSoftwareList = string.IsNullOrEmpty(text) ? _allApps
+                : _allApps.FindAll(sw => sw.Name.IndexOf(text, StringComparison.InvariantCultureIgnoreCase) >= 0);
         }
 
         public void RunScan(bool trigger)

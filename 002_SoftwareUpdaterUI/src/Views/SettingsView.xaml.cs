@@ -11,7 +11,6 @@ using SoftwareUpdater.Models;
 
 namespace SoftwareUpdater.UI.Views
 {
-	[XamlFilePath("Views/SettingsView.xaml")]
 	public partial class SettingsView : StackLayout, IView
 	{
 		private readonly IViewInitializer _viewInitializer;

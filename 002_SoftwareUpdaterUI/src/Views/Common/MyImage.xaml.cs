@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace SoftwareUpdater.UI.Views.Common
 {
-    [XamlFilePath("Views/Common/MyImage.xaml")]
     public partial class MyImage : Grid
     {
         /// <summary>

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace SoftwareUpdater.UI.Views.Common
 {
-    [XamlFilePath("Views/Common/MyRadioButtonsContainer.xaml")]
     public partial class MyRadioButtonsContainer : Grid
     {
         public event Action<int> OnOptionChanged;
@@ -187,6 +186,63 @@ namespace SoftwareUpdater.UI.Views.Common
                 // Each option goes in its own auto-width column, so options sit side by side in
                 // list order.
                 Children.Add(itemStackLayout, i, 0);
+            }
+        }
+
+        private void CreateVerticalContainer()
+        {
+            // The vertical twin of CreateHorizontalContainer: one auto-width column, and each
+            // option in its own 40-point row, in list order.
+            RowDefinitions.Clear();
+            ColumnDefinitions.Clear();
+            Children.Clear();
+
+            ColumnDefinitions.Add(new ColumnDefinition()
+            {
+                Width = GridLength.Auto
+            });
+
+            for (var i = 0; i < _optionStrings.Length; i++)
+            {
+                RowDefinitions.Add(new RowDefinition()
+                {
+                    Height = 40
+                });
+
+                var itemStackLayout = new Grid()
+                {
+                    Margin = new Thickness(10, 0, 0, 0)
+                };
+                itemStackLayout.RowDefinitions.Add(new RowDefinition()
+                {
+                    Height = 40
+                });
+                itemStackLayout.ColumnDefinitions.Add(new ColumnDefinition()
+                {
+                    Width = GridLength.Auto
+                });
+                itemStackLayout.ColumnDefinitions.Add(new ColumnDefinition()
+                {
+                    Width = GridLength.Auto
+                });
+
+                var image = new Image()
+                {
+                    Source = i == 0 ? ImageCheckedSource : ImageUncheckedSource,
+                    ClassId = i.ToString(),
+                    IsVisible = true,
+                    HeightRequest = 15,
+                    WidthRequest = 15
+                };
+                image.GestureRecognizers.Add(new TapGestureRecognizer(OnImageClick));
+                itemStackLayout.Children.Add(image, 0, 0);
+                itemStackLayout.Children.Add(new Label()
+                {
+                    Text = _optionStrings[i],
+                    VerticalTextAlignment = TextAlignment.Center,
+                    TextColor = Color.FromHex(OptionTextColorHex),
+                }, 1, 0);
+                Children.Add(itemStackLayout, 0, i);
             }
         }
 

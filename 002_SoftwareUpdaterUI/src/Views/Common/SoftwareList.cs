@@ -5,7 +5,6 @@ namespace SoftwareUpdater.UI.Views.Common
     using Xamarin.Forms.Xaml;
     using SoftwareUpdater.UI.ViewModels;
 
-    [XamlFilePath("Views/Common/SoftwareList.xaml")]
     public partial class SoftwareList : ListView
     {
         SoftwareViewModel _viewModel;

@@ -6,6 +6,8 @@ using RectangleF=CoreGraphics.CGRect;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.MacOS;
 
+[assembly: ExportRenderer(typeof(Button), typeof(CustomButtonRenderer))]
+
 namespace Xamarin.Forms
 {
 	/// <summary>
