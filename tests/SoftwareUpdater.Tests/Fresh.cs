@@ -3,6 +3,7 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Runtime.Loader;
+using System.Threading;
 
 namespace SoftwareUpdater.Tests
 {
@@ -16,6 +17,10 @@ namespace SoftwareUpdater.Tests
         {
             var context = new FreshContext();
             var type = context.LoadFromAssemblyPath(typeof(T).Assembly.Location).GetType(typeof(T).FullName);
+            // Off the test's synchronization context, as the program runs: the runner would
+            // otherwise wait for the program's async void methods, some of which wait for good.
+            var testContext = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
             try
             {
                 type.GetMethod(method).Invoke(Activator.CreateInstance(type), null);
@@ -23,6 +28,10 @@ namespace SoftwareUpdater.Tests
             catch (TargetInvocationException e)
             {
                 ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(testContext);
             }
         }
 

@@ -91,7 +91,7 @@ namespace SoftwareUpdater.Tests
             view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view);
         }
 
-        public static void Click(Element root, string text) => Find<Button>(root, b => b.Text == text).SendClicked();
+        public static void Click(Element root, string text) => Find<Button>(root, b => b.Text?.Trim() == text).SendClicked();
 
         public static string[] Opened() => File.ReadAllLines(Environment.GetEnvironmentVariable("OPEN_LOG"));
     }

@@ -113,7 +113,6 @@ namespace SoftwareUpdater.UI.Views.Common
                 }
                 else
                 {
-                    // CreateVerticalContainer has no body in this file.
                     CreateVerticalContainer();
                 }
 
