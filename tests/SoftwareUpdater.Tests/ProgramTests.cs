@@ -56,6 +56,9 @@ namespace SoftwareUpdater.Tests
             Assert.Equal(140, _program.Menu.LeftMenuSize);
             TestEnvironment.WaitFor(() => _program.Menu.SoftwareCount == 10 && _program.Menu.UpdatesCount == 6);
             Assert.Equal("My Software", _program.Menu.MySoftwareText);
+            // A first start (no AppData.json yet) shows the default dark scheme in every view.
+            Assert.All(Views, v => Assert.Equal(ProBackground, _program.View<View>(v).BackgroundColor));
+            Assert.Equal("software_icon_pro_selected.png", _program.Menu.MySoftwareIcon);
         }
 
         public void MySoftwareListsByTypeSearchesScansAndUpdates()
@@ -231,6 +234,9 @@ namespace SoftwareUpdater.Tests
             Assert.Equal(Color.FromHex("#3b4c54"), _program.Menu.UpdatesMenuBackColor);
             Assert.Equal("updates_icon_pro_selected.png", _program.Menu.UpdatesIcon);
 
+            // Light, not the default dark, must come back after a restart.
+            Choose("Light");
+            TestEnvironment.WaitFor(() => Views.All(v => _program.View<View>(v).BackgroundColor == FreeBackground));
             Fresh.Run<Restarted>(nameof(Restarted.KeepsTheScheme));
         }
 
@@ -267,8 +273,8 @@ namespace SoftwareUpdater.Tests
 
         public void KeepsTheScheme()
         {
-            Assert.All(ProgramJobs.Views, v => Assert.Equal(ProgramJobs.ProBackground, _program.View<View>(v).BackgroundColor));
-            Assert.Equal("software_icon_pro_selected.png", _program.Menu.MySoftwareIcon);
+            Assert.All(ProgramJobs.Views, v => Assert.Equal(ProgramJobs.FreeBackground, _program.View<View>(v).BackgroundColor));
+            Assert.Equal("software_icon_free_selected.png", _program.Menu.MySoftwareIcon);
         }
 
         public void ShowsTheSavedScanThenScansAgain()

@@ -96,11 +96,11 @@ namespace SoftwareUpdater.Tests
         public void RegisterWithAWrongSecretLogsTheStatusAndOpensNothing()
         {
             var log = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Library/Logs/SoftwareUpdater.log");
-            var logged = new FileInfo(log).Length;
+            var logged = File.ReadAllText(log).Length;
 
             RunningProgram.Click(_program.Page, "Register");
 
-            TestEnvironment.WaitFor(() => File.ReadAllText(log).Substring((int)logged).Contains("GetTemporaryTokenAsync failed. Response status code = Unauthorized"));
+            TestEnvironment.WaitFor(() => File.ReadAllText(log).Substring(logged).Contains("GetTemporaryTokenAsync failed. Response status code = Unauthorized"));
             Thread.Sleep(500);
             Assert.DoesNotContain(RunningProgram.Opened(), o => o.StartsWith(Api));
         }
