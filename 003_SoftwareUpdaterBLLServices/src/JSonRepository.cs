@@ -85,6 +85,7 @@ namespace SoftwareUpdater.BLL.Services
                 {
                     Task.Run(() =>
                     {
+                        lock (appDataLocker)
                         using (StreamWriter sw = new StreamWriter(_appDataFile, false))
                         {
                             sw.Write(JsonConvert.SerializeObject(_appData));
