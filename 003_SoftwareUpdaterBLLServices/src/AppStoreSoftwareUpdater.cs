@@ -28,8 +28,7 @@ namespace SoftwareUpdater.BLL.Services
 
         /// <summary>
         /// Marks each App Store app that "mas outdated" lists as outdated, with its new version and
-        /// App Store id. The parser keeps a leading space in the names, so they are compared
-        /// trimmed.
+        /// App Store id.
         /// </summary>
         public void FindOutdateAppStoreSoftware(List<Software> installedSoftware)
         {
@@ -38,7 +37,7 @@ namespace SoftwareUpdater.BLL.Services
 
             foreach (var masSw in masList)
             {
-                var sw = installedSoftware.Find(isw => isw.SoftwareType == SoftwareType.AppStore && isw.Name == masSw.Name.Trim());
+                var sw = installedSoftware.Find(isw => isw.SoftwareType == SoftwareType.AppStore && isw.Name == masSw.Name);
                 if (sw != null)
                 {
                     sw.IsUpToDate = false;

@@ -85,11 +85,15 @@ namespace SoftwareUpdater.BLL.Services
                 {
                     Task.Run(() =>
                     {
-                        lock (appDataLocker)
-                        using (StreamWriter sw = new StreamWriter(_appDataFile, false))
+                        try
                         {
-                            sw.Write(JsonConvert.SerializeObject(_appData));
+                            lock (appDataLocker)
+                            using (StreamWriter sw = new StreamWriter(_appDataFile, false))
+                            {
+                                sw.Write(JsonConvert.SerializeObject(_appData));
+                            }
                         }
+                        catch (Exception ex) { _logger.Exception(ex); }
                     });
                 }
                 catch (Exception ex) { _logger.Exception(ex); }
@@ -149,6 +153,7 @@ namespace SoftwareUpdater.BLL.Services
                 {
                     return Task.Run(() =>
                     {
+                        lock (scanResultLocker)
                         using (StreamWriter sw = new StreamWriter(_scanResultFile, false))
                         {
                             sw.Write(JsonConvert.SerializeObject(data));
@@ -193,6 +198,7 @@ namespace SoftwareUpdater.BLL.Services
                 {
                     return Task.Run(() =>
                     {
+                        lock (softwareUpdatesHistoryLocker)
                         using (StreamWriter sw = new StreamWriter(_historyFile, false))
                         {
                             sw.Write(JsonConvert.SerializeObject(softwareUpdated));

@@ -21,9 +21,10 @@ namespace SoftwareUpdater.BLL.Services
             bool? res = null;
 
             // A prefix match in either direction settles "not outdated" up front, e.g. "1.2"
-            // against "1.2.1". Normalization still runs afterwards so the out value is filled.
-            if (lastVersion.StartsWith(currentVersion, StringComparison.InvariantCultureIgnoreCase) 
-                || currentVersion.StartsWith(lastVersion, StringComparison.InvariantCultureIgnoreCase))
+            // against "1.2.1", but not "2.1" against "2.10". Normalization still runs afterwards
+            // so the out value is filled.
+            if (StartsWithVersion(lastVersion, currentVersion) 
+                || StartsWithVersion(currentVersion, lastVersion))
                 res = false;
 
             // Only the text before the first space or comma is compared, so "1.2,345" becomes
@@ -49,6 +50,16 @@ namespace SoftwareUpdater.BLL.Services
             lastVersionNormalized = lastVersion;
 
             return res.Value;
+        }
+
+        /// <summary>
+        /// True when version starts with prefix and the prefix does not end inside a number of
+        /// version, so "1.2" starts "1.2.1" but "2.1" does not start "2.10".
+        /// </summary>
+        private static bool StartsWithVersion(string version, string prefix)
+        {
+            return version.StartsWith(prefix, StringComparison.InvariantCultureIgnoreCase)
+                && !(prefix.Length > 0 && prefix.Length < version.Length && char.IsDigit(prefix[prefix.Length - 1]) && char.IsDigit(version[prefix.Length]));
         }
 
         /// <summary>

@@ -51,8 +51,8 @@ namespace SoftwareUpdater.BLL.Services
                     sw.WriteLine("");
                 }
 
-                //make all user to be able execute the script
-                ExecuteCommand("chmod", "777 " + script_path, false, null, false, true);
+                //only the owner may read, change or execute the script
+                ExecuteCommand("chmod", "700 " + script_path, false, null, false, true);
 
                 if (logCommand)
                     _logger.Info(sessionId, "Executing Script " + script_path + ": " + commandAndArguments);
@@ -74,9 +74,8 @@ namespace SoftwareUpdater.BLL.Services
         }
 
         /// <summary>
-        /// Retries every 2 seconds until Execute returns without throwing. There is no limit on
-        /// attempts, so a command that can never start keeps the caller here. exceptionCounts is
-        /// counted but never read.
+        /// Tries up to three times, 2 seconds apart, until Execute returns without throwing; the
+        /// third failure, such as a command that can never start, is thrown to the caller.
         /// </summary>
         public TerminalCommandResult ExecuteCommand(string command, string arguments, bool logCommand = true, string sessionId = null, bool logStandardOutput = true, bool logStandardError = true)
         {
@@ -95,6 +94,8 @@ namespace SoftwareUpdater.BLL.Services
                     Thread.Sleep(2000);
 
                     _logger.Error(sessionId, ex.Message);
+                    if (exceptionCounts == 3)
+                        throw;
                     continue;
                 }
             }
@@ -124,6 +125,9 @@ namespace SoftwareUpdater.BLL.Services
 
             using (Process process = Process.Start(startInfo))
             {
+                // Standard error is read alongside standard output, so a command that fills one
+                // pipe while the other is being read cannot block.
+                var standardErrorTask = process.StandardError.ReadToEndAsync();
                 using (StreamReader reader = process.StandardOutput)
                 {
                     terminalCommandResult.StandardOutput = reader.ReadToEnd();
@@ -131,7 +135,7 @@ namespace SoftwareUpdater.BLL.Services
 
                 using (StreamReader errorReader = process.StandardError)
                 {
-                    terminalCommandResult.StandardError = errorReader.ReadToEnd();
+                    terminalCommandResult.StandardError = standardErrorTask.Result;
                 }
 
                 process.WaitForExit();

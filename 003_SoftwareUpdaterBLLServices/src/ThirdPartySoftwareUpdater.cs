@@ -186,7 +186,7 @@ namespace SoftwareUpdater.BLL.Services
             if (swMatches != null && swMatches.Count > 0)
             {
                 //make sure that always the latest version will be updated!
-                return swMatches.OrderBy(sw => sw.Version).Last();
+                return swMatches.Aggregate((latest, sw) => _versionComparer.isCurrentVersionOudated(latest.Version, sw.Version, out _) ? sw : latest);
             }
             return null;
         }

@@ -138,19 +138,20 @@ namespace SoftwareUpdater.BLL.Services
         private bool IsUserAdmin(string logSession, string username)
         {
             TerminalCommandResult result = _terminal.CreateAndExecuteBashScript("groups " + QuoteForShell(username), true, logSession, true, true);
-            char[] delimiter = { ' ' };
-            // Splits the groups output on spaces and looks for an exact "admin" token.
+            char[] delimiter = { ' ', '\n' };
+            // Splits the groups output on spaces and line ends and looks for an exact "admin" token.
             var isAdmin = (Array.IndexOf(result.StandardOutput.Split(delimiter), "admin") != -1);
             return isAdmin;
         }
 
         /// <summary>
-        /// Deletes the last line of /etc/sudoers, which is expected to be the line DisablePassReq
-        /// appended. If anything else was appended after it, that line is removed instead.
+        /// Deletes the last line of /etc/sudoers only when it is the line DisablePassReq appended
+        /// for userName; any other last line is left in place.
         /// </summary>
-        private void EnablePassReq()
+        private void EnablePassReq(string userName)
         {
-            string commnadArg = "sed -i '' -e '$ d' /etc/sudoers";
+            string appendedLine = System.Text.RegularExpressions.Regex.Replace(userName + " ALL=(ALL:ALL) NOPASSWD: ALL", @"[\\/.*\[\]^$]", @"\$0");
+            string commnadArg = "sed -i '' -e " + QuoteForShell("${/^" + appendedLine + "$/d;}") + " /etc/sudoers";
             var arguments = new string[] { "-c", commnadArg };
             _authContext.StartElevatedProcess("/bin/sh", arguments);
         }
@@ -225,7 +226,7 @@ namespace SoftwareUpdater.BLL.Services
 
             //back to old state
             //sudo to make adjustment (computer will ask for username and password)
-            EnablePassReq();
+            EnablePassReq(curr_username);
 
             if (!IsUserAdminVar)
             {

@@ -150,6 +150,21 @@ namespace SoftwareUpdater.Tests
         }
 
         [Fact]
+        public async Task TerminalScriptsAreTheOwnersAlonePipesAreDrainedAndAMissingCommandFails()
+        {
+            Assert.Equal("700", _terminal.CreateAndExecuteBashScript("stat -c %a \"$0\"").StandardOutput.Trim());
+
+            // Much more on standard error than a pipe holds, as brew's progress and warnings.
+            var noisy = Task.Run(() => _terminal.CreateAndExecuteBashScript("seq 20000 | sed 's/^/Warning: progress /' >&2; echo done"));
+            var result = await noisy.WaitAsync(System.TimeSpan.FromSeconds(20));
+            Assert.Equal("done", result.StandardOutput.Trim());
+            Assert.Equal(20000, result.StandardError.Split('\n', System.StringSplitOptions.RemoveEmptyEntries).Length);
+
+            var missing = Task.Run(() => _terminal.ExecuteCommand("no-such-command", null));
+            await Assert.ThrowsAsync<System.ComponentModel.Win32Exception>(() => missing.WaitAsync(System.TimeSpan.FromSeconds(20)));
+        }
+
+        [Fact]
         public void RequiredToolsAreFoundAndMasIsInstalledThroughBrew()
         {
             var toolsInstaller = new ToolsInstaller(TestEnvironment.Logger, _terminal);

@@ -21,6 +21,9 @@ namespace SoftwareUpdater.Tests
         {
             Assert.False(_comparer.isCurrentVersionOudated("1.2", "1.2.1", out _));
             Assert.False(_comparer.isCurrentVersionOudated("1.2.1", "1.2", out _));
+            // A number that goes on is no prefix: 2.10 is newer than 2.1, and 10 than 1.
+            Assert.True(_comparer.isCurrentVersionOudated("2.1", "2.10", out _));
+            Assert.True(_comparer.isCurrentVersionOudated("1", "10", out _));
         }
 
         [Fact]

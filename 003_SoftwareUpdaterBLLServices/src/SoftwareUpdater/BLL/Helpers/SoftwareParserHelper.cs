@@ -27,9 +27,8 @@ namespace SoftwareUpdater.BLL.Helpers
                         var indexOfSpace = line.IndexOf(' ');
                         var indexOfPareanL = line.IndexOf('(');
                         // Takes the text from after the first space up to one character before
-                        // "(". With the double space in the sample, "784173609  Factornio (4.2.2)"
-                        // gives " Factornio" with a leading space.
-                        var appName = line.Substring(indexOfSpace + 1, indexOfPareanL - indexOfSpace - 2);
+                        // "(", trimmed: "784173609  Factornio (4.2.2)" gives "Factornio".
+                        var appName = line.Substring(indexOfSpace + 1, indexOfPareanL - indexOfSpace - 2).Trim();
 
                         var version = string.Empty;
                         var newVersion = string.Empty;
@@ -82,24 +81,25 @@ namespace SoftwareUpdater.BLL.Helpers
                         var sw = new Software() { SoftwareType = SoftwareType.BuiltIn };
                         var lines = chunk.Split('\n');
                         sw.BuiltInPackageName = lines[0].TrimStart();
-                        // Only the second comma field is checked for the recommended and restart
-                        // words. A line with no comma has no second field.
+                        // Everything after the name and version (the size and the flags, in one
+                        // comma field or several) is checked for the recommended and restart words.
                         var tmpLines = lines[1].Split(',');
+                        var flags = lines[1].Substring(tmpLines[0].Length);
                         indx = tmpLines[0].IndexOf('(');
                         sw.Name = tmpLines[0].Substring(0, indx).Trim();
 
                         var indxEnd = tmpLines[0].IndexOf(')');
                         sw.Version = tmpLines[0].Substring(indx + 1, indxEnd - indx - 1).Trim();
 
-                        if (!string.IsNullOrEmpty(tmpLines[1]))
+                        if (!string.IsNullOrEmpty(flags))
                         {
                             //recommended
                             //restart requiered
 
-                            if (tmpLines[1].Contains("recommended"))
+                            if (flags.Contains("recommended"))
                                 sw.IsUpdateRecommended = true;
 
-                            if (tmpLines[1].Contains("restart"))
+                            if (flags.Contains("restart"))
                                 sw.IsRestartRequired = true;
                         }
 
