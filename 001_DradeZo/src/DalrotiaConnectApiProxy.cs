@@ -24,6 +24,11 @@ namespace DradeZo
 	  private WebSocket _backendWebSocket;
 	  private CancellationTokenSource _ctsBackend;
 	  private string _anonymousToken;
+	  /// <summary>
+	  /// The backend socket's receive buffer, and a receive on it that outlived its wait.
+	  /// </summary>
+	  private readonly ArraySegment<Byte> _receiveBuffer = new ArraySegment<Byte>(new Byte[1024 * 10]);
+	  private Task<WebSocketReceiveResult> _pendingReceive;
 
 	  public DalrotiaConnectApiProxy(string apiUrl, string webSocketUrl)
 	  {
@@ -44,6 +49,7 @@ namespace DradeZo
 			  _ctsBackend = new CancellationTokenSource();
 			  var webSocket = await new WebSocketClientFactory().ConnectAsync(new Uri(_webSocketUrl));
 			  _backendWebSocket = webSocket;
+			  _pendingReceive = null;
 
 			  await SendPingRequestToBakend(_backendWebSocket, anonymousToken);
 			  return ReadFromBackendWebSocket(10000);
@@ -93,9 +99,18 @@ namespace DradeZo
 				{
 						// Any failure while the socket is still open is swallowed and the loop
 						// continues; only a socket that is no longer open triggers a reconnect.
+						// A reconnect that fails, as while the backend is unreachable, is tried
+						// again 5 seconds on.
 						if (_backendWebSocket.State != WebSocketState.Open)
 					{
-						OpenBackendWebSocketAndSendPing(_anonymousToken).Wait();
+						try
+						{
+							OpenBackendWebSocketAndSendPing(_anonymousToken).Wait();
+						}
+						catch
+						{
+							Thread.Sleep(5000);
+						}
 					}
 				}
 
@@ -159,12 +174,11 @@ namespace DradeZo
 	   private string ReadFromBackendWebSocket(int readWaitMs = 5000)
 	{
 
-		var buffer = new ArraySegment<Byte>(new Byte[1024 * 10]);
-		  var tokenSource = new CancellationTokenSource();
-		  CancellationToken token = tokenSource.Token;
-		  // The token is cancelled only after the wait times out, so a timed-out receive is
-		  // abandoned through cancellation.
-		  var receiveTask = _backendWebSocket.ReceiveAsync(buffer, token);
+		var buffer = _receiveBuffer;
+		  // A receive that timed out is not cancelled, as that would abort the socket: it stays
+		  // pending and the next read waits on it again.
+		  var receiveTask = _pendingReceive ?? _backendWebSocket.ReceiveAsync(buffer, CancellationToken.None);
+		  _pendingReceive = null;
 		  // Blocks the calling thread for up to readWaitMs; callers run this inside Task.Run.
 		  if (receiveTask.Wait(readWaitMs))
 		{
@@ -179,7 +193,7 @@ namespace DradeZo
 		  }
 		  else
 		{
-				tokenSource.Cancel();
+				_pendingReceive = receiveTask;
 		  }
 
 		  return null;
@@ -207,8 +221,8 @@ namespace DradeZo
 				return await res.Content.ReadAsAsync<OAuthToken>();
 			}
 
-				// The message includes the request and the body sent, so it can hold credentials.
-				throw new Exception($"GetTemporaryTokenAsync failed. Response status code = {res.StatusCode}.\nRequest Message =\n{res.RequestMessage}" +
+				// The message holds the status and the body sent, never the request's credentials.
+				throw new Exception($"GetTemporaryTokenAsync failed. Response status code = {res.StatusCode}." +
 							$"\nBody:\n{content.JSonString}");
 			}
 		}
@@ -253,7 +267,7 @@ namespace DradeZo
 
 			if (res.IsSuccessStatusCode == false)
 			{
-				throw new Exception($"CreateAnoymousUserAsync failed. Response status code = {res.StatusCode}.\nRequest Message =\n{res.RequestMessage}" +
+				throw new Exception($"CreateAnoymousUserAsync failed. Response status code = {res.StatusCode}." +
 							$"\nBody:\n{content.JSonString}");
 			}
 		}
@@ -281,7 +295,7 @@ namespace DradeZo
 				return await res.Content.ReadAsAsync<RefreshToken>();
 			}
 
-				throw new Exception($"GetAnonymousTokenAsync failed. Response status code = {res.StatusCode}.\nRequest Message =\n{res.RequestMessage}" +
+				throw new Exception($"GetAnonymousTokenAsync failed. Response status code = {res.StatusCode}." +
 							$"\nBody:\n{content.JSonString}");
 			}
 		}
@@ -326,7 +340,7 @@ namespace DradeZo
 				return await res.Content.ReadAsAsync<DeviceRegistrationResponse>();
 			}
 
-			throw new Exception($"CreateDeviceAsync failed. Response status code = {res.StatusCode}.\nRequest Message =\n{res.RequestMessage}" +
+			throw new Exception($"CreateDeviceAsync failed. Response status code = {res.StatusCode}." +
 						$"\nBody:\n{content.JSonString}");
 		}
 	}
@@ -371,7 +385,7 @@ namespace DradeZo
 
 			if (res.IsSuccessStatusCode == false)
 			{
-				throw new Exception($"CreateAppInstanceAsync failed. Response status code = {res.StatusCode}.\nRequest Message =\n{res.RequestMessage}" +
+				throw new Exception($"CreateAppInstanceAsync failed. Response status code = {res.StatusCode}." +
 							$"\nBody:\n{content.JSonString}");
 			}
 		}
@@ -382,15 +396,15 @@ namespace DradeZo
 		{
 				client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", anonymousToken);
 
-				// deviceId and appService are inserted into the query without URL encoding.
-				var res = await client.GetAsync($"/v2/payment-urls?[device]={deviceId}&filter[app.service]={appService}");
+				// deviceId and appService are URL-encoded into the device and app.service filters.
+				var res = await client.GetAsync($"/v2/payment-urls?filter[device]={Uri.EscapeDataString(deviceId)}&filter[app.service]={Uri.EscapeDataString(appService)}");
 
 			if (res.IsSuccessStatusCode)
 				{
 				return await res.Content.ReadAsAsync<PaymentUrlResponse>();
 			}
 
-				throw new Exception($"GetPaymentUrlsAsync failed. Response status code = {res.StatusCode}.\nRequest Message =\n{res.RequestMessage}");
+				throw new Exception($"GetPaymentUrlsAsync failed. Response status code = {res.StatusCode}.");
 			}
 		}
 
@@ -416,8 +430,9 @@ namespace DradeZo
 		  using (WebSocket webSocket = await new WebSocketClientFactory().ConnectAsync(new Uri(_apiUrl)))
 		  {
 			  var response = await GetDashboardurl(webSocket, userToken);
-			  // Throws NullReferenceException if no reply arrives, because GetDashboardurl then
-			  // returns null.
+			  // GetDashboardurl returns null when no reply arrives.
+			  if (response == null)
+				  throw new Exception("GetDashboardUrls failed. No reply from the backend.");
 			  return response.payload.data.Attributes.url;
 		  }
 
@@ -634,8 +649,7 @@ namespace DradeZo
 				return await res.Content.ReadAsAsync<RefreshToken>();
 			}
 
-				throw new Exception($"RefreshToken failed. Response status code = {res.StatusCode}.\nRequest Message =\n{res.RequestMessage}" +
-							$"\nBody:\n{content.JSonString}");
+				throw new Exception($"RefreshToken failed. Response status code = {res.StatusCode}.");
 			}
 		}
 	   public async Task<RefreshToken> GetPermanentAccessToken(string clientId, string temporary_token)
@@ -644,11 +658,10 @@ namespace DradeZo
 			{
 				client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", temporary_token);
 
-				// The client id is fixed to "mac_updater"; the clientId parameter is not sent.
 				var content = new JSonContent(new Grant()
 				{
 					grant_type = "authorization_code",
-					client_id = "mac_updater"
+					client_id = clientId
 				});
 
 				var res = await client.PostAsync("/v2/oauth", content);
@@ -659,7 +672,7 @@ namespace DradeZo
 
 				}
 
-				throw new Exception($"*****GetPermanentTokenAsync failed. Response status code = {res.StatusCode}.\nRequest Message =\n{res.RequestMessage}" +
+				throw new Exception($"*****GetPermanentTokenAsync failed. Response status code = {res.StatusCode}." +
 							$"\nBody:\n{content.JSonString}");
 			}
 		}

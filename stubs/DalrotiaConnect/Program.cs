@@ -153,6 +153,8 @@ app.MapGet("/v2/payment-urls", (HttpRequest req) =>
 {
     if (!HasBearer(req, out string token))
         return Results.Unauthorized();
+    if (!devices.ContainsKey(req.Query["filter[device]"].ToString()))
+        return Results.BadRequest();
     var attributes = new { url = $"{BaseUrl(req)}/payment?token={token}", scope = "user", operation = "buy", target = req.Query["filter[app.service]"].ToString() };
     return Results.Json(new { data = new[] { new { type = "payment-urls", id = NewId(), attributes } }, links = new { self = $"{req.Path}{req.QueryString}" } });
 });

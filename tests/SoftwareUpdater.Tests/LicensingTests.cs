@@ -66,14 +66,39 @@ namespace SoftwareUpdater.Tests
         }
 
         [Fact]
-        public async Task WrongClientSecretFailsWithItsStatusCode()
+        public async Task RefusedRequestsFailWithTheirStatusCodeAndNoCredentials()
         {
             var proxy = new DalrotiaConnectApiProxy(_backend.Url, _backend.Url);
 
             var error = await Assert.ThrowsAsync<Exception>(() => proxy.GetTemporaryTokenAsync("<client-id>", "wrong"));
             Assert.Contains("Unauthorized", error.Message);
+            Assert.DoesNotContain("Basic", error.Message);
+            var refresh = await Assert.ThrowsAsync<Exception>(() => _licensing.UpdateToken("stale-refresh-token"));
+            Assert.Contains("Unauthorized", refresh.Message);
+            Assert.DoesNotContain("stale-refresh-token", refresh.Message);
+            Assert.DoesNotContain("Basic", refresh.Message);
             using (var wrongBackend = new Backend("another-secret"))
                 Assert.Null(await new Licensing(TestEnvironment.Logger).RegisterUser(OnUserToken));
+        }
+
+        [Fact]
+        public async Task NotificationsOutliveAnIdleSocketAndAnUnreachableBackend()
+        {
+            using (var relay = new Relay(_backend.Url))
+            {
+                var manager = new LicensingManager(_backend.Url, relay.Url);
+                var loginUrl = await manager.GetLoginUrlAndRegisterUser("<client-id>", "<client-secret>", "<app-id>", "updater", n => { }, OnUserToken);
+
+                // Longer than a read waits: the idle socket stays the one connection.
+                await Task.Delay(6000);
+                Assert.Equal(1, relay.Connections);
+
+                relay.Cut();
+                await Task.Delay(1000);
+                relay.Start();
+                Backend.Visit(loginUrl + "&first_name=Ann");
+                await _userToken.Task.WaitAsync(TimeSpan.FromSeconds(20));
+            }
         }
 
         [Fact]
