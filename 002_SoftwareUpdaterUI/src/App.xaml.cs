@@ -29,7 +29,7 @@ namespace SoftwareUpdater.UI
 
         private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            ServiceLocator.SoftwareUpdaterLogger.Error("Unhandled Exception causes the applicaton to fail: " + e.ToString());
+            ServiceLocator.SoftwareUpdaterLogger.Error("Unhandled Exception causes the applicaton to fail: " + e.ExceptionObject);
         }
     }
 }

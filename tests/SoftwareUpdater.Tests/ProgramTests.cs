@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using SoftwareUpdater.Models.Enums;
 using SoftwareUpdater.UI.Services;
 using SoftwareUpdater.UI.ViewModels;
 using SoftwareUpdater.UI.Views;
@@ -30,6 +32,8 @@ namespace SoftwareUpdater.Tests
         [Fact] public void ColorSchemeRecoloursEveryViewAndIsKeptAfterARestart() => Fresh.Run<ProgramJobs>(nameof(ColorSchemeRecoloursEveryViewAndIsKeptAfterARestart));
         [Fact] public void FeedbackOpensTheSurvey() => Fresh.Run<ProgramJobs>(nameof(FeedbackOpensTheSurvey));
         [Fact] public void RestartBringsBackTheSavedScanAndHistory() => Fresh.Run<ProgramJobs>(nameof(RestartBringsBackTheSavedScanAndHistory));
+        [Fact] public void MissingMasIsInstalledOnceThePasswordIsGiven() => Fresh.Run<UnreadyStartJobs>(nameof(UnreadyStartJobs.MissingMasIsInstalledOnceThePasswordIsGiven));
+        [Fact] public void ScanWorksAgainAfterAFailedFirstScan() => Fresh.Run<UnreadyStartJobs>(nameof(UnreadyStartJobs.ScanWorksAgainAfterAFailedFirstScan));
     }
 
     public class ProgramJobs
@@ -134,6 +138,13 @@ namespace SoftwareUpdater.Tests
 
             ClickUpdate("Eclipse IDE");
             TestEnvironment.WaitFor(() => UpdatesRow("Eclipse IDE").ButtonText == "Run installer");
+            // An installer that can't be opened: after its try the row offers it again.
+            var eclipse = UpdatesRow("Eclipse IDE");
+            Directory.Move(eclipse.InstallerPath, eclipse.InstallerPath + ".away");
+            ClickUpdate("Eclipse IDE");
+            TestEnvironment.WaitFor(() => eclipse.LabelText == "Running installer..." && eclipse.UpdateStatus == SoftwareUpdateStatus.UpdatedRunninInstallerRequired
+                && eclipse.ShowUpdateButton && !eclipse.IsUpdateInProgress);
+            Directory.Move(eclipse.InstallerPath + ".away", eclipse.InstallerPath);
             ClickUpdate("Eclipse IDE");
             TestEnvironment.WaitFor(() => UpdatesRow("Eclipse IDE").IsUpdateInstalled);
             TestEnvironment.WaitFor(() => RunningProgram.Opened().Any(o => o.EndsWith("Eclipse IDE Installer.app")));
@@ -163,8 +174,22 @@ namespace SoftwareUpdater.Tests
 
         public void LastScanTextCountsWholeMinutes()
         {
-            var model = _program.View<UpdatesView>("viewUpdates").Model<UpdatesViewModel>();
+            var view = _program.View<UpdatesView>("viewUpdates");
+            var model = view.Model<UpdatesViewModel>();
             Assert.Equal(string.Empty, model.LastScanPerformedText);
+
+            // Each Scan replaces the refresh timer: one refresh each 5 seconds, not one a scan.
+            var lastScan = model.LastScanPerformed;
+            for (int i = 0; i < 3; i++)
+                RunningProgram.Click(view, "Scan");
+            TestEnvironment.WaitFor(() => model.LastScanPerformed != lastScan && !model.IsScanInProgress);
+            Thread.Sleep(2000);
+            int refreshes = 0;
+            ServiceLocator.EventDispatcher.OnStatusUpdated += (text, lastScanText, isUpToDate) => Interlocked.Increment(ref refreshes);
+            Thread.Sleep(5500);
+            Assert.InRange(refreshes, 1, 2);
+            // The scans asked for together fill My Software's list one at a time, not mixed.
+            Assert.Equal(10, _program.View<MySoftwareView>("viewSoftware").Model<MySoftwareViewModel>().AllSoftwareList.Count);
 
             model.LastScanPerformed = DateTime.Now.AddMinutes(-3).AddSeconds(-10);
 
@@ -256,6 +281,60 @@ namespace SoftwareUpdater.Tests
             TestEnvironment.InstallSamples();
 
             Fresh.Run<Restarted>(nameof(Restarted.ShowsTheSavedScanThenScansAgain));
+        }
+    }
+
+    /// <summary>
+    /// A first start on a machine that isn't ready: mas is missing, or system_profiler fails.
+    /// </summary>
+    public class UnreadyStartJobs
+    {
+        public void MissingMasIsInstalledOnceThePasswordIsGiven()
+        {
+            TestEnvironment.NewWorkingDirectory();
+            TestEnvironment.InstallSamples();
+            File.Delete("/usr/local/bin/mas");
+            var program = new RunningProgram();
+            var installations = program.View<InstallationsView>("viewInstallations");
+            var model = installations.Model<InstallationsViewModel>();
+
+            // sudo wants a password: it is asked for, and nothing is installed until it is given.
+            TestEnvironment.WaitFor(() => model.IsUserPasswordVisible && model.IsConfirmButtonVisible);
+            Thread.Sleep(1000);
+            Assert.True(model.IsUserPasswordVisible);
+            Assert.False(File.Exists("/usr/local/bin/mas"));
+
+            RunningProgram.Find<Entry>(installations).Text = "password";
+            RunningProgram.Click(installations, "Continue");
+            program.WaitUntilReady();
+            Assert.False(model.IsUserPasswordVisible);
+            Assert.True(File.Exists("/usr/local/bin/mas"));
+        }
+
+        public void ScanWorksAgainAfterAFailedFirstScan()
+        {
+            var failing = Path.Combine(TestEnvironment.NewWorkingDirectory(), "failing");
+            TestEnvironment.InstallSamples();
+            Directory.CreateDirectory(failing);
+            File.WriteAllText(Path.Combine(failing, "system_profiler"), "#!/bin/bash\necho 'system_profiler: timed out' >&2\nexit 1\n");
+            TestEnvironment.Run("chmod", "+x " + Path.Combine(failing, "system_profiler"));
+            var path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", failing + ":" + path);
+            var program = new RunningProgram();
+            var view = program.View<MySoftwareView>("viewSoftware");
+            var model = view.Model<MySoftwareViewModel>();
+            try
+            {
+                TestEnvironment.WaitFor(() => model.ShowErrorOccurred && model.IsUpdateAllEnabled);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+
+            RunningProgram.Click(view, "Scan");
+            program.WaitUntilReady();
+            Assert.Equal(10, model.AllSoftwareList.Count);
         }
     }
 

@@ -197,6 +197,7 @@ namespace SoftwareUpdater.UI.Views
                 catch (Exception ex)
                 {
                     _logger.Exception(ex);
+                    _toolsInstaller.DisableElevation();
                     _viewModel.IsMainBodyVisible = false;
                     _viewModel.ShowErrorOccurred = true;
                 }
@@ -209,8 +210,8 @@ namespace SoftwareUpdater.UI.Views
 
         private bool InstallRequiredTools(string logSession, bool isCommandLineToolsInstalled, bool isBrewInstalled, bool isMasInstalled)
 		{
-			// InputAndValidateUserPassword only toggles the password fields. It does not wait for
-			// a click, so the code carries straight on.
+			// InputAndValidateUserPassword shows the password fields and waits until the password
+			// is typed and confirmed.
 			if (_toolsInstaller.IsUserPasswordRequired())
 			{
 				InputAndValidateUserPassword();
@@ -277,9 +278,10 @@ namespace SoftwareUpdater.UI.Views
 		/// </summary>
 		private void StartProgressBarAsync(int seconds)
 		{
+			// Set before the task starts, so steps that end first clear it for good.
+			_viewModel.IsProgressBarEnabled = true;
 			Task.Run(() =>
 			{
-				_viewModel.IsProgressBarEnabled = true;
 				int cycles = 100;
 				// Integer division, so a very short duration can give a sleep of 0 ms.
 				int cycleSleep = (seconds * 1000) / cycles;
@@ -320,6 +322,7 @@ namespace SoftwareUpdater.UI.Views
 			_viewModel.IsConfirmButtonVisible = true;
 			_viewModel.MessageText = _translations.InstallionPhraseRequestPassword;
 			_viewModel.IsUserPasswordVisible = true;
+			WaitPasswordInserted();
 
 			_viewModel.ShowPasswordError = false;
 			_viewModel.IsUserPasswordVisible = false;

@@ -36,6 +36,11 @@ namespace SoftwareUpdater.UI.Views
         private List<SoftwareViewModel> _appStoreApps = new List<SoftwareViewModel>();
         private List<SoftwareViewModel> _builtInApps = new List<SoftwareViewModel>();
         private List<SoftwareViewModel> _thirdPartyApps = new List<SoftwareViewModel>();
+        /// <summary>
+        /// Held while the lists above are filled or translated, so scans asked for together fill
+        /// them one at a time.
+        /// </summary>
+        private readonly object _listsLocker = new object();
         public MySoftwareView(IViewInitializer viewInitializer, ISoftwareUpdaterLogger logger,
             ISoftwareManager softwareManager, ITranslations translations, IEventDispatcher eventDispatcher, IRepository repository)
         {
@@ -158,6 +163,7 @@ namespace SoftwareUpdater.UI.Views
                 _viewModel.BuiltInList = _builtInApps;
                 _viewModel.ThirdPartyList = _thirdPartyApps;
                 _viewModel.AllSoftwareList = _allApps;
+                lock (_listsLocker)
                 foreach (var swm in _viewModel.AllSoftwareList)
                 {
                     TranslateSofwareViewModel(swm);
@@ -265,8 +271,8 @@ namespace SoftwareUpdater.UI.Views
 
         public void RunScan(bool trigger)
         {
-            // The count is not used, but the call throws if no previous scan result exists.
-            var updates = _softwareManager.GetLastScanResult().OutdatedSoftware.Count;
+            // The count is not used, and is null while no scan result exists yet.
+            var updates = _softwareManager.GetLastScanResult()?.OutdatedSoftware.Count;
             _forceScan = true;
             // Resetting to index 0 (All) keeps the selector in line with the All list that
             // UpdateAllSoftwareAsync shows after the rescan.
@@ -304,6 +310,7 @@ namespace SoftwareUpdater.UI.Views
         {
             return Task.Run(() =>
             {
+                lock (_listsLocker)
                 try
                 {
                     ScanResult scanResult = null;

@@ -34,6 +34,7 @@ namespace SoftwareUpdater.UI.Views
         public void Dispose()
         {
             _g_updatesView = null;
+            _timerLastScanUpdate?.Dispose();
         }
         public UpdatesView() : this(
             ServiceLocator.ViewInitializer,
@@ -134,8 +135,8 @@ namespace SoftwareUpdater.UI.Views
                 if (_forceScan)
                 {
                     ForceScan();
-                    // Each call creates and starts a new 5-second timer without stopping the one
-                    // before it, so earlier timers keep firing as well.
+                    // Each call replaces the 5-second timer, stopping the one before it.
+                    _timerLastScanUpdate?.Dispose();
                     _timerLastScanUpdate = new System.Timers.Timer(TimeSpan.FromSeconds(5).TotalMilliseconds);
                     _timerLastScanUpdate.Elapsed += (object a, System.Timers.ElapsedEventArgs b) =>
                     {
@@ -164,6 +165,7 @@ namespace SoftwareUpdater.UI.Views
                     }
                     UpdateGlobalUpdateStatus();
 
+                    _timerLastScanUpdate?.Dispose();
                     _timerLastScanUpdate = new System.Timers.Timer(TimeSpan.FromSeconds(5).TotalMilliseconds);
                     _timerLastScanUpdate.Elapsed += (object a, System.Timers.ElapsedEventArgs b) =>
                     {
@@ -280,7 +282,7 @@ namespace SoftwareUpdater.UI.Views
             _viewInitializer.UpdateViewModel();
         }
 
-        public void UpdateSoftware(string softwareName)
+        public async void UpdateSoftware(string softwareName)
         {
             OutdatedSoftwareViewModel outdatedSoftwareViewModel = null;
             try
@@ -292,14 +294,13 @@ namespace SoftwareUpdater.UI.Views
                 // logs it, and because the view model is null no label is changed.
                 if (!outdatedSoftwareViewModel.IsRunInstallerRequired)
                 {
-                    // Neither call is awaited. Exceptions raised inside them after they start do
-                    // not reach this catch, and the "Deploy End" event is sent before the update
-                    // has finished.
-                    UpdateSoftwareAsync(outdatedSoftwareViewModel);
+                    // Both calls are awaited, so their failures reach this catch and the "Deploy
+                    // End" event is sent once the update has finished.
+                    await UpdateSoftwareAsync(outdatedSoftwareViewModel);
                 }
                 else
                 {
-                    RunSoftwareInstallerAsync(outdatedSoftwareViewModel);
+                    await RunSoftwareInstallerAsync(outdatedSoftwareViewModel);
                 }
                 (MixPanelEventTracker.Instance)
                      .TrackEvent("Swu App Deploy End", new Dictionary<string, string> { { "App", softwareName }, { "State", "Active" }, { "Command", "Swu App Click" }, { "Type", "BETA" } });
@@ -308,9 +309,10 @@ namespace SoftwareUpdater.UI.Views
             catch (Exception ex)
             {
                 // A row that is already up to date keeps its state, and only an outdated row is
-                // marked as failed.
+                // marked as failed and no longer in progress.
                 if (outdatedSoftwareViewModel != null && !outdatedSoftwareViewModel.IsUpToDate)
                 {
+                    outdatedSoftwareViewModel.IsUpdateInProgress = false;
                     outdatedSoftwareViewModel.LabelColor = Xamarin.Forms.Color.Red;
                     outdatedSoftwareViewModel.LabelText = _translations.UpdateFailed;
                 }
@@ -319,7 +321,7 @@ namespace SoftwareUpdater.UI.Views
                 //- Track telemetry
                 //-
                 (MixPanelEventTracker.Instance)
-                     .TrackEvent(Event.Names.UiOpen, new Dictionary<string, string> { { "App", softwareName }, { "State", "Active" }, { "Command", "Swu App Deploy Error" }, { "Type", "BETA" } });
+                     .TrackEvent("Swu App Deploy Error", new Dictionary<string, string> { { "App", softwareName }, { "State", "Active" }, { "Command", "Swu App Deploy Error" }, { "Type", "BETA" } });
             }
         }
 
@@ -356,7 +358,7 @@ namespace SoftwareUpdater.UI.Views
             {
                 UpdateOutdatedSoftwareViewModel(outdatedSoftwareViewModel, SoftwareUpdateStatus.InstallerRunning);
                 // The row is shown as updated only when the installer reports success. On failure
-                // it stays in the running-installer state.
+                // it goes back to its run-installer button, to try again.
                 if (_softwareManager.RunSofwareInstaller(outdatedSoftwareViewModel.InstallerPath))
                 {
                     var software = _scanResult.OutdatedSoftware.Find(sw => sw.Name == outdatedSoftwareViewModel.Name);
@@ -375,10 +377,14 @@ namespace SoftwareUpdater.UI.Views
                     UpdateGlobalUpdateStatus();
                     UpdateAndStoreScanResult(outdatedSoftwareViewModel);
                 }
+                else
+                {
+                    UpdateOutdatedSoftwareViewModel(outdatedSoftwareViewModel, SoftwareUpdateStatus.UpdatedRunninInstallerRequired);
+                }
             });
         }
 
-        private async void UpdateSoftwareAsync(OutdatedSoftwareViewModel outdatedSoftwareViewModel)
+        private async Task UpdateSoftwareAsync(OutdatedSoftwareViewModel outdatedSoftwareViewModel)
         {
             //-
             //- UI Update

@@ -27,7 +27,7 @@ namespace SoftwareUpdater.UI.Views.Common
         {
             get
             {
-                return GetValue(ImagePathProperty).ToString();
+                return (string)GetValue(ImagePathProperty);
             }
 
             set

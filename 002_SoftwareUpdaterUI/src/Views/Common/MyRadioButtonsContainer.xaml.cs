@@ -21,7 +21,7 @@ namespace SoftwareUpdater.UI.Views.Common
         private short _lastOptionSelected;
 
         public static readonly BindableProperty OptionTextColorHexProperty =
-            BindableProperty.Create("OptionsTextColorHex", typeof(string), typeof(MyRadioButtonsContainer), "", BindingMode.TwoWay, propertyChanged: OptionTextColorHexChanged);
+            BindableProperty.Create(nameof(OptionTextColorHex), typeof(string), typeof(MyRadioButtonsContainer), "", BindingMode.TwoWay, propertyChanged: OptionTextColorHexChanged);
 
         private static void OptionsChanged(BindableObject bindable, object oldValue, object newValue)
         {

@@ -20,6 +20,9 @@ namespace Xamarin.Forms
 			base.OnElementChanged (e);
 
             var element = e.NewElement;
+            // A button being removed comes with no new element.
+            if (element == null)
+                return;
             // Only a button whose ClassId is "BorderedButton" keeps its own border colour; every
             // other button gets a border matching its background, so no border line shows.
             if (element.ClassId != "BorderedButton")
