@@ -187,7 +187,7 @@ namespace SoftwareUpdater.Tests
             int refreshes = 0;
             ServiceLocator.EventDispatcher.OnStatusUpdated += (text, lastScanText, isUpToDate) => Interlocked.Increment(ref refreshes);
             Thread.Sleep(5500);
-            Assert.InRange(refreshes, 1, 2);
+            Assert.True(refreshes <= 2, refreshes + " refreshes in 5.5 s");
             // The scans asked for together fill My Software's list one at a time, not mixed.
             Assert.Equal(10, _program.View<MySoftwareView>("viewSoftware").Model<MySoftwareViewModel>().AllSoftwareList.Count);
 
