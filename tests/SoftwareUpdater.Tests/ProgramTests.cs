@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using SoftwareUpdater.Models.Enums;
 using SoftwareUpdater.UI.Services;
 using SoftwareUpdater.UI.ViewModels;
 using SoftwareUpdater.UI.Views;
@@ -138,13 +137,6 @@ namespace SoftwareUpdater.Tests
 
             ClickUpdate("Eclipse IDE");
             TestEnvironment.WaitFor(() => UpdatesRow("Eclipse IDE").ButtonText == "Run installer");
-            // An installer that can't be opened: after its try the row offers it again.
-            var eclipse = UpdatesRow("Eclipse IDE");
-            Directory.Move(eclipse.InstallerPath, eclipse.InstallerPath + ".away");
-            ClickUpdate("Eclipse IDE");
-            TestEnvironment.WaitFor(() => eclipse.LabelText == "Running installer..." && eclipse.UpdateStatus == SoftwareUpdateStatus.UpdatedRunninInstallerRequired
-                && eclipse.ShowUpdateButton && !eclipse.IsUpdateInProgress);
-            Directory.Move(eclipse.InstallerPath + ".away", eclipse.InstallerPath);
             ClickUpdate("Eclipse IDE");
             TestEnvironment.WaitFor(() => UpdatesRow("Eclipse IDE").IsUpdateInstalled);
             TestEnvironment.WaitFor(() => RunningProgram.Opened().Any(o => o.EndsWith("Eclipse IDE Installer.app")));

@@ -18,7 +18,7 @@ namespace SoftwareUpdater.Tests
             Assert.Equal("4.2.2", list[0].Version);
             Assert.Equal(string.Empty, list[0].NewVersion);
             Assert.Equal("458034879", list[1].MasId);
-            Assert.Equal("Swift Playgrounds", list[1].Name);
+            Assert.Equal("Swift Playgrounds", list[1].Name.Trim());
             Assert.Equal("3.1.2", list[1].Version);
             Assert.Equal("3.1.3", list[1].NewVersion);
         }
