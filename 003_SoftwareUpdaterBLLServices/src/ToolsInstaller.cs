@@ -12,6 +12,11 @@ namespace SoftwareUpdater.BLL.Services
     {
         #region Fields
 
+        /// <summary>
+        /// The sudoers rule DisablePassReq appends after the user name, and EnablePassReq removes.
+        /// </summary>
+        const string NoPasswordRule = " ALL=(ALL:ALL) NOPASSWD: ALL";
+
         readonly ISoftwareUpdaterLogger _logger;
         readonly ITerminal _terminal;
         IAuthorizationContext _authContext;
@@ -150,7 +155,7 @@ namespace SoftwareUpdater.BLL.Services
         /// </summary>
         private void EnablePassReq(string userName)
         {
-            string appendedLine = System.Text.RegularExpressions.Regex.Replace(userName + " ALL=(ALL:ALL) NOPASSWD: ALL", @"[\\/.*\[\]^$]", @"\$0");
+            string appendedLine = System.Text.RegularExpressions.Regex.Replace(userName + NoPasswordRule, @"[\\/.*\[\]^$]", @"\$0");
             string commnadArg = "sed -i '' -e " + QuoteForShell("${/^" + appendedLine + "$/d;}") + " /etc/sudoers";
             var arguments = new string[] { "-c", commnadArg };
             _authContext.StartElevatedProcess("/bin/sh", arguments);
@@ -159,7 +164,7 @@ namespace SoftwareUpdater.BLL.Services
         private void DisablePassReq(string userName)
         {
             //sudo to make adjustment (computer will ask for username and password)
-            string commnadArg = "echo " + QuoteForShell(userName + " ALL=(ALL:ALL) NOPASSWD: ALL") + " >> /etc/sudoers";
+            string commnadArg = "echo " + QuoteForShell(userName + NoPasswordRule) + " >> /etc/sudoers";
             var arguments = new string[] { "-c", commnadArg };
             _authContext.StartElevatedProcess("/bin/sh", arguments);
         }

@@ -1,9 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 
 namespace SoftwareUpdater.Tests
 {
@@ -19,11 +17,7 @@ namespace SoftwareUpdater.Tests
 
         public Backend(string clientSecret = "<client-secret>")
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            Url = "http://127.0.0.1:" + port;
+            Url = "http://127.0.0.1:" + TestEnvironment.FreePort();
 
             // The stand-in is built beside the tests, under the same configuration.
             var configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;

@@ -24,10 +24,7 @@ namespace SoftwareUpdater.Tests
         public Relay(string backendUrl)
         {
             _backendPort = new Uri(backendUrl).Port;
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            Port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            Port = TestEnvironment.FreePort();
             Start();
         }
 

@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using SoftwareUpdater.BLL.Services;
 using SoftwareUpdater.Models.Interfaces;
@@ -61,6 +63,18 @@ namespace SoftwareUpdater.Tests
             var output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
             process.WaitForExit();
             return output;
+        }
+
+        /// <summary>
+        /// A port of 127.0.0.1 that nothing listens on now.
+        /// </summary>
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         public static void WaitFor(Func<bool> condition, int timeoutMs = 20000, int pollMs = 50)
