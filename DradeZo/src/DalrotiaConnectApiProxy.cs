@@ -20,7 +20,7 @@ namespace DradeZo
 	  /// Signalled by the notification loop when it sees cancellation, so
 	  /// CloseConnectionWithBackendSocketAsync can wait before disposing the socket.
 	  /// </summary>
-	  private AutoResetEvent _waitCloseBackedSocket = new AutoResetEvent(false);
+	  private AutoResetEvent _waitCloseBackendSocket = new AutoResetEvent(false);
 	  private WebSocket _backendWebSocket;
 	  private CancellationTokenSource _ctsBackend;
 	  private string _anonymousToken;
@@ -51,7 +51,7 @@ namespace DradeZo
 			  _backendWebSocket = webSocket;
 			  _pendingReceive = null;
 
-			  await SendPingRequestToBakend(_backendWebSocket, anonymousToken);
+			  await SendPingRequestToBackend(_backendWebSocket, anonymousToken);
 			  return ReadFromBackendWebSocket(10000);
 		  });
 
@@ -91,7 +91,7 @@ namespace DradeZo
 					}
 					else
 					{
-						_waitCloseBackedSocket.Set();
+						_waitCloseBackendSocket.Set();
 						break;
 					}
 				}
@@ -133,7 +133,7 @@ namespace DradeZo
 					_ctsBackend?.Cancel();
 					// Waits at most 7 seconds for the loop to stop, then disposes the socket
 					// regardless.
-					_waitCloseBackedSocket.WaitOne(7000);
+					_waitCloseBackendSocket.WaitOne(7000);
 					_backendWebSocket.Dispose();
 			}
 			  catch
@@ -147,7 +147,7 @@ namespace DradeZo
 	  /// Anonymous types serialize through Newtonsoft, so the token is escaped properly, unlike the
 	  /// hand-built string in AcpLicensingProxy.
 	  /// </summary>
-	  private async Task SendPingRequestToBakend(WebSocket webSocket, string anonymousToken)
+	  private async Task SendPingRequestToBackend(WebSocket webSocket, string anonymousToken)
 	{
 		 var requestjson = JsonConvert.SerializeObject(new
 		{
@@ -240,7 +240,7 @@ namespace DradeZo
 					{
 						data = new UserRegistrationRelationshipsAttributes
 						{
-							relationships = new UserRegisrationRelationships
+							relationships = new UserRegistrationRelationships
 							{
 								partner = new Partner
 								{
@@ -363,14 +363,14 @@ namespace DradeZo
 					{
 						device = new AppRegistrationDevice
 						{
-							data = new AppRegistrationData2
+							data = new AppRegistrationDeviceData
 							{
 								id = deviceId
 							}
 						},
 						app = new AppRegistrationApp
 						{
-							data = new AppRegistrationData3
+							data = new AppRegistrationAppData
 							{
 								id = appId
 							}
@@ -429,8 +429,8 @@ namespace DradeZo
 	  {
 		  using (WebSocket webSocket = await new WebSocketClientFactory().ConnectAsync(new Uri(_apiUrl)))
 		  {
-			  var response = await GetDashboardurl(webSocket, userToken);
-			  // GetDashboardurl returns null when no reply arrives.
+			  var response = await GetDashboardUrl(webSocket, userToken);
+			  // GetDashboardUrl returns null when no reply arrives.
 			  if (response == null)
 				  throw new Exception("GetDashboardUrls failed. No reply from the backend.");
 			  return response.payload.data.Attributes.url;
@@ -543,7 +543,7 @@ namespace DradeZo
 		}
 	}
 
-	  private async Task<DashboardInfo> GetDashboardurl(WebSocket webSocket, string userToken)
+	  private async Task<DashboardInfo> GetDashboardUrl(WebSocket webSocket, string userToken)
 	{
 		try
 		{

@@ -5,7 +5,7 @@ namespace DradeZo
     /// <summary>
     /// Partner reference within the device registration response.
     /// </summary>
-    public class DeviceRegistrationData2
+    public class DeviceRegistrationPartnerData
 {
     public string type { get; set; }
 
@@ -14,13 +14,13 @@ namespace DradeZo
 
 public class DeviceRegistrationResponsePartner
 {
-    public DeviceRegistrationData2 data { get; set; }
+    public DeviceRegistrationPartnerData data { get; set; }
 }
 
 /// <summary>
-/// Same shape as DeviceRegistrationData2, used for the user relationship.
+/// Same shape as DeviceRegistrationPartnerData, used for the user relationship.
 /// </summary>
-public class DeviceRegistrationData3
+public class DeviceRegistrationUserData
 {
     public string type { get; set; }
 
@@ -29,7 +29,7 @@ public class DeviceRegistrationData3
 
 public class DeviceRegistrationUser
 {
-    public DeviceRegistrationData3 data { get; set; }
+    public DeviceRegistrationUserData data { get; set; }
     
 }
 

@@ -228,7 +228,7 @@ namespace SoftwareUpdater.UI
             }
             
             _viewModel.LeftMenuSize = 140;
-            HidelAllViews();
+            HideAllViews();
             OnSoftwareTapped(this, null);
         }
 
@@ -291,7 +291,7 @@ namespace SoftwareUpdater.UI
             viewSettings.IsVisible = false;
         }
 
-        private void HidelAllViews()
+        private void HideAllViews()
         {
             viewInstallations.IsVisible = false;
             viewUpdates.IsVisible = false;

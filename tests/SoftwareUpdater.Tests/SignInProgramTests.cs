@@ -70,14 +70,14 @@ namespace SoftwareUpdater.Tests
         {
             var getPro = _program.View<GetProVersionView>("viewGetProVersion").Model<GetProVersionViewModel>();
             var texts = new List<string>();
-            getPro.PropertyChanged += (sender, e) => { lock (texts) texts.Add(getPro.Text1); };
+            getPro.PropertyChanged += (sender, e) => { lock (texts) texts.Add(getPro.MessageText); };
 
             RunningProgram.Click(_program.Page, "Get Pro");
             var paymentUrl = OpenedPage("/payment");
             Assert.StartsWith("Please wait, ", texts[0]);
 
             Assert.Contains("unpaid", Backend.Visit(paymentUrl + "&first_name=Bob"));
-            TestEnvironment.WaitFor(() => getPro.Text1 == "User license is null");
+            TestEnvironment.WaitFor(() => getPro.MessageText == "User license is null");
             Assert.False(ServiceLocator.Repository.AppData.IsProVersion);
             Assert.True(_program.Menu.IsButtonUserVisible);
             Assert.Equal("Software Updater Beta", _program.Menu.SoftwareUpdaterTitle);

@@ -112,9 +112,9 @@ namespace SoftwareUpdater.Tests
             Assert.True(result.IsUpdated);
             Assert.True(result.RunInstallerRequired);
             Assert.EndsWith(".app", result.InstallerPath);
-            Assert.True(_softwareManager.RunSofwareInstaller(result.InstallerPath));
+            Assert.True(_softwareManager.RunSoftwareInstaller(result.InstallerPath));
             Assert.Contains(result.InstallerPath, File.ReadAllLines(System.Environment.GetEnvironmentVariable("OPEN_LOG")));
-            Assert.False(_softwareManager.RunSofwareInstaller(result.InstallerPath + ".missing"));
+            Assert.False(_softwareManager.RunSoftwareInstaller(result.InstallerPath + ".missing"));
         }
 
         [Fact]
@@ -175,7 +175,7 @@ namespace SoftwareUpdater.Tests
             File.Delete("/usr/local/bin/mas");
             Assert.False(toolsInstaller.IsMasInstalled());
 
-            toolsInstaller.InstallMas(TestEnvironment.Logger.GetNexSesssionId());
+            toolsInstaller.InstallMas(TestEnvironment.Logger.GetNextSessionId());
             Assert.True(toolsInstaller.IsMasInstalled());
         }
     }

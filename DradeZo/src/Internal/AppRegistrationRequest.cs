@@ -18,36 +18,36 @@ namespace DradeZo.Internal
     }
 
     /// <summary>
-    /// The numbered Data classes are identical id holders, kept separate one per relationship.
+    /// The relationships' Data classes are identical id holders, kept separate one per relationship.
     /// </summary>
-    public class AppRegistrationData2
+    public class AppRegistrationDeviceData
     {
         public string id { get; set; }
     }
 
     public class AppRegistrationDevice
     {
-        public AppRegistrationData2 data { get; set; }
+        public AppRegistrationDeviceData data { get; set; }
     }
 
-    public class AppRegistrationData3
+    public class AppRegistrationAppData
     {
         public string id { get; set; }
     }
 
     public class AppRegistrationApp
     {
-        public AppRegistrationData3 data { get; set; }
+        public AppRegistrationAppData data { get; set; }
     }
 
-    public class AppRegistrationData4
+    public class AppRegistrationUserData
     {
         public string id { get; set; }
     }
 
     public class AppRegistrationUser
     {
-        public AppRegistrationData4 data { get; set; }
+        public AppRegistrationUserData data { get; set; }
     }
 
     public class AppRegistrationRelationships

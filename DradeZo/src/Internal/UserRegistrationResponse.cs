@@ -19,10 +19,7 @@ namespace DradeZo.Internal
         internal PartnerData data { get; set; }
     }
 
-    /// <summary>
-    /// The spelling "Regisration" is part of the type name, so references must match it.
-    /// </summary>
-    class UserRegisrationRelationships
+    class UserRegistrationRelationships
     {
         [JsonProperty]
         internal Partner partner { get; set; }
@@ -46,7 +43,7 @@ namespace DradeZo.Internal
     class UserRegistrationRelationshipsAttributes
     {
         [JsonProperty]
-        internal UserRegisrationRelationships relationships { get; set; }
+        internal UserRegistrationRelationships relationships { get; set; }
         [JsonProperty]
         internal UserRegistrationAttributes attributes { get; set; }
         [JsonProperty]

@@ -5,16 +5,16 @@ namespace SoftwareUpdater.UI.ViewModels
     /// </summary>
     public class GetProVersionViewModel : ViewModelBase
     {
-       private string _text1;
+       private string _messageText;
 
-        public string Text1
+        public string MessageText
         {
-            get => this._text1;
+            get => this._messageText;
             set
             {
-                if(this._text1 != value)
+                if(this._messageText != value)
                 {
-                    this._text1 = value;
+                    this._messageText = value;
                     this.OnPropertyChanged();
                 }
             }

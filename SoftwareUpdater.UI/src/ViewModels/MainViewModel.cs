@@ -147,7 +147,7 @@ namespace SoftwareUpdater.UI.ViewModels
         /// The property name is spelled "Regiaster" here and in its change notice; any binding has
         /// to use this same spelling.
         /// </summary>
-        public Color ButtonRegiaterFgColor
+        public Color ButtonRegisterFgColor
         {
             get { return _registerButtonFgColor; }
             set
@@ -155,7 +155,7 @@ namespace SoftwareUpdater.UI.ViewModels
                 if (_registerButtonFgColor != value)
                 {
                     _registerButtonFgColor = value;
-                    OnPropertyChanged("ButtonRegiaterFgColor");
+                    OnPropertyChanged("ButtonRegisterFgColor");
                 }
             }
         }
@@ -471,7 +471,7 @@ namespace SoftwareUpdater.UI.ViewModels
             SWUTextColor = Color.FromHex("#B3BDC1");
             // In the dark theme the register button uses blue text on the dark header colour. The
             // light theme swaps this to white text on blue.
-            ButtonRegiaterFgColor = Color.FromHex("#057bbc");
+            ButtonRegisterFgColor = Color.FromHex("#057bbc");
             ButtonRegisterBkColor = Color.FromHex("#212121");
             InitColors();
             SelectMySoftware(true);
@@ -490,7 +490,7 @@ namespace SoftwareUpdater.UI.ViewModels
             _presetSelectedMenuBackColor = Color.FromHex("e0e0e0");
             DalrotiaTextColor = Color.FromHex("#1d1d1b");
             SWUTextColor = Color.FromHex("#595c68");
-            ButtonRegiaterFgColor = Color.White;
+            ButtonRegisterFgColor = Color.White;
             ButtonRegisterBkColor = Color.FromHex("#02a2f2");
             InitColors();
             SelectMySoftware(false);

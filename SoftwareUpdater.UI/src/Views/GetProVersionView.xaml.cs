@@ -152,15 +152,15 @@ namespace SoftwareUpdater.UI.Views
                  {
                      try
                      {
-                         // Text1 is set from a pool thread, so any binding update happens off the
+                         // MessageText is set from a pool thread, so any binding update happens off the
                          // UI thread.
-                         this._viewModel.Text1 ="Please wait, we are contacting our servers to get the payment url!";
+                         this._viewModel.MessageText ="Please wait, we are contacting our servers to get the payment url!";
                          // A missing UserInfo passes a null refresh token; OnUserTokenReceived
                          // runs later when the token arrives.
                          var authUrl = await this._licensing.GetPaymentUrlAndRegisterForUserTokenReceived(OnUserTokenReceived, _repository.AppData.UserInfo?.refresh_token);
                          this._logger.Info("Opening payment Url in default browser: " + authUrl);
                          Device.OpenUri(new Uri(authUrl));
-                         this._viewModel.Text1 = "We have opened a page in your default browser. Please register and make the payment.";
+                         this._viewModel.MessageText = "We have opened a page in your default browser. Please register and make the payment.";
                      }
                      catch (Exception e)
                      {
@@ -291,11 +291,11 @@ namespace SoftwareUpdater.UI.Views
             }
             else
             {
-                this._viewModel.Text1 = "User license is null";
+                this._viewModel.MessageText = "User license is null";
             }
         }
 
-        private void OnBackednNotification(BackendNotification notification)
+        private void OnBackendNotification(BackendNotification notification)
         {
             this._logger.Debug("Backend notification received: " + notification.Content);
         }

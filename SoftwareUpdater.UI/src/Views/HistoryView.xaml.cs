@@ -139,7 +139,7 @@ namespace SoftwareUpdater.UI.Views
                 UpdateDate = DateTime.Now
             };
 
-            var viewModel = ConvertSoftwareUpatedToViewModel(swu);
+            var viewModel = ConvertSoftwareUpdatedToViewModel(swu);
             TranslateSoftwareUpdatedViewModel(viewModel);
             // The newest update is inserted at index 0 so the on-screen history and the stored
             // history both stay newest first.
@@ -161,7 +161,7 @@ namespace SoftwareUpdater.UI.Views
             {
                 foreach (var swUpdated in _softwareUpdatedList)
                 {
-                    updatedSoftwareList.Add(ConvertSoftwareUpatedToViewModel(swUpdated));
+                    updatedSoftwareList.Add(ConvertSoftwareUpdatedToViewModel(swUpdated));
                 }
 
                 _eventsDispatcher.NotifyHistoryEnabled();
@@ -170,7 +170,7 @@ namespace SoftwareUpdater.UI.Views
             return updatedSoftwareList;
         }
 
-        private HistoryItemViewModel ConvertSoftwareUpatedToViewModel(SoftwareUpdated swu)
+        private HistoryItemViewModel ConvertSoftwareUpdatedToViewModel(SoftwareUpdated swu)
         {
             string appTypeIcon = string.Empty;
             switch (swu.SoftwareType)

@@ -150,7 +150,7 @@ namespace SoftwareUpdater.UI.Views
                         }
                     }
 
-                    string logSession = _logger.GetNexSesssionId();
+                    string logSession = _logger.GetNextSessionId();
 
                     _logger.Info(logSession, $"Required Tools check: CommandLineTools = {isCommandLineToolsInstalled} AppManager = {isBrewInstalled}, AppStoreManager = {isMasInstalled}");
 
@@ -303,7 +303,7 @@ namespace SoftwareUpdater.UI.Views
 	    
 		private void InstallMas()
 		{
-            string sessionId = _logger.GetNexSesssionId();
+            string sessionId = _logger.GetNextSessionId();
             _logger.Info(sessionId, "Installing AppStoreManager...");
             _viewModel.MessageText = _translations.InstallionPhraseCompleting;
 			_toolsInstaller.InstallMas(sessionId);
@@ -311,7 +311,7 @@ namespace SoftwareUpdater.UI.Views
 
         private void InstallBrew(bool isBrewInstalled)
         {
-            string sessionId = _logger.GetNexSesssionId();
+            string sessionId = _logger.GetNextSessionId();
             _logger.Info(sessionId, "Installing AppManager...");
             _viewModel.MessageText = _translations.InstallionPhraseComponents;
             _toolsInstaller.InstallBrew(sessionId,isBrewInstalled);

@@ -166,7 +166,7 @@ namespace SoftwareUpdater.UI.Views
                 lock (_listsLocker)
                 foreach (var swm in _viewModel.AllSoftwareList)
                 {
-                    TranslateSofwareViewModel(swm);
+                    TranslateSoftwareViewModel(swm);
                 }
             });
         }
@@ -459,7 +459,7 @@ namespace SoftwareUpdater.UI.Views
             return vm;
         }
 
-        private void TranslateSofwareViewModel(SoftwareViewModel swm)
+        private void TranslateSoftwareViewModel(SoftwareViewModel swm)
         {
             switch (swm.SoftwareType)
             {

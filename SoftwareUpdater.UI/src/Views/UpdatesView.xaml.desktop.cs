@@ -183,13 +183,13 @@ namespace SoftwareUpdater.UI.Views
             {
                 _viewModel.OutdatedSoftwareList.ForEach(swm =>
                 {
-                    TranslateOudateSoftwareViewModel(swm);
+                    TranslateOutdatedSoftwareViewModel(swm);
                 });
                 UpdateGlobalUpdateStatusTranslation();
             });
         }
 
-        private void TranslateOudateSoftwareViewModel(OutdatedSoftwareViewModel swm)
+        private void TranslateOutdatedSoftwareViewModel(OutdatedSoftwareViewModel swm)
         {
             switch (swm.SoftwareType)
             {
@@ -203,10 +203,10 @@ namespace SoftwareUpdater.UI.Views
             swm.VersionText = BuildSoftwareDescription(swm.Version, swm.NewVersion, swm.IsUpdateRecommended, swm.IsRestartRequired);
             // The trailing space is part of the button text.
             swm.ButtonText = $"{_translations.Update} ";
-            TranslateOudateSoftwareViewModel_UdateStatus(swm);
+            TranslateOutdatedSoftwareViewModel_UpdateStatus(swm);
         }
 
-        private void TranslateOudateSoftwareViewModel_UdateStatus(OutdatedSoftwareViewModel swm)
+        private void TranslateOutdatedSoftwareViewModel_UpdateStatus(OutdatedSoftwareViewModel swm)
         {
             // Order matters: an installed update that is still not up to date means a restart is
             // pending, so this check must come before the plain "installed" case.
@@ -359,7 +359,7 @@ namespace SoftwareUpdater.UI.Views
                 UpdateOutdatedSoftwareViewModel(outdatedSoftwareViewModel, SoftwareUpdateStatus.InstallerRunning);
                 // The row is shown as updated only when the installer reports success. On failure
                 // it goes back to its run-installer button, to try again.
-                if (_softwareManager.RunSofwareInstaller(outdatedSoftwareViewModel.InstallerPath))
+                if (_softwareManager.RunSoftwareInstaller(outdatedSoftwareViewModel.InstallerPath))
                 {
                     var software = _scanResult.OutdatedSoftware.Find(sw => sw.Name == outdatedSoftwareViewModel.Name);
                     if (software != null)
@@ -455,7 +455,7 @@ namespace SoftwareUpdater.UI.Views
             outdatedSoftware.NewVersion = null;
         }
 
-        private void UpdateOutdatedSoftwareViewModel(OutdatedSoftwareViewModel outdateSoftwareViewModel, SoftwareUpdateStatus updateStatus, bool isRestarRequired = false)
+        private void UpdateOutdatedSoftwareViewModel(OutdatedSoftwareViewModel outdateSoftwareViewModel, SoftwareUpdateStatus updateStatus, bool isRestartRequired = false)
         {
             // Every state also sets the visibility flags below and then refreshes the translated
             // label, so the state and its text stay in step.
@@ -478,7 +478,7 @@ namespace SoftwareUpdater.UI.Views
                 outdateSoftwareViewModel.ShowUpdatedTick = false;
                 // Restart-required keeps the label visible in orange. Without a restart a tick
                 // replaces the label.
-                if (isRestarRequired)
+                if (isRestartRequired)
                 {
                     outdateSoftwareViewModel.LabelColor = Xamarin.Forms.Color.Orange;
                 }
@@ -519,7 +519,7 @@ namespace SoftwareUpdater.UI.Views
                 outdateSoftwareViewModel.ShowUpdateButton = false;
                 outdateSoftwareViewModel.ShowUpdatedTick = false;
             }
-            TranslateOudateSoftwareViewModel_UdateStatus(outdateSoftwareViewModel);
+            TranslateOutdatedSoftwareViewModel_UpdateStatus(outdateSoftwareViewModel);
         }
 
         private void UpdateAndStoreScanResult(OutdatedSoftwareViewModel outdatedSoftwareViewModel)
@@ -779,24 +779,24 @@ namespace SoftwareUpdater.UI.Views
                 {
                     _viewModel.SetFreeColors();
                 }
-                var ososs = new List<OutdatedSoftwareViewModel>();
-                foreach (OutdatedSoftwareViewModel oss in _viewModel.OutdatedSoftwareList)
+                var recoloredList = new List<OutdatedSoftwareViewModel>();
+                foreach (OutdatedSoftwareViewModel softwareViewModel in _viewModel.OutdatedSoftwareList)
                 {
                 //- 
                 //- Color scheme
                     if (colorScheme == 1)
                     {
-                        oss.SetProColors();
+                        softwareViewModel.SetProColors();
                     }
                     else
                     {
-                        oss.SetFreeColors();
+                        softwareViewModel.SetFreeColors();
                     }
-                    ososs.Add(oss);
+                    recoloredList.Add(softwareViewModel);
                 }
                 // Assigns a new list object so that bindings watching the property redraw the rows
                 // with their new colours.
-                _viewModel.OutdatedSoftwareList = ososs;
+                _viewModel.OutdatedSoftwareList = recoloredList;
             });
         }
     }

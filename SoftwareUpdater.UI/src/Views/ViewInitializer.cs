@@ -20,7 +20,7 @@ namespace SoftwareUpdater.UI.Views
         /// <summary>
         /// Manual reset event that indicates whether the data is being updated
         /// </summary>
-        private ManualResetEvent _wiewModelUpdating = new ManualResetEvent(true);
+        private ManualResetEvent _viewModelUpdating = new ManualResetEvent(true);
 
         /// <summary>
         /// Set while one language refresh is pending so repeated language events collapse into a
@@ -68,7 +68,7 @@ namespace SoftwareUpdater.UI.Views
         {
             // Reset before awaiting so a language change arriving mid-update waits for this update
             // to finish.
-            this._wiewModelUpdating.Reset();
+            this._viewModelUpdating.Reset();
             try
             {
                 await this._view.UpdateViewModelAsync();
@@ -78,7 +78,7 @@ namespace SoftwareUpdater.UI.Views
             {
                 // Set in finally so a failed update cannot leave language refreshes blocked
                 // forever.
-                this._wiewModelUpdating.Set();
+                this._viewModelUpdating.Set();
             }
         }
 
@@ -96,7 +96,7 @@ namespace SoftwareUpdater.UI.Views
                 {
                     // Blocks a pool thread, not the caller, until any running view model update
                     // completes.
-                    this._wiewModelUpdating.WaitOne();
+                    this._viewModelUpdating.WaitOne();
                     await this._view.UpdateTranslationAsync();
                 }
                 finally

@@ -25,10 +25,10 @@ namespace SoftwareUpdater.BLL.Helpers
 
                         var masId = line.Split(' ')[0].Trim();
                         var indexOfSpace = line.IndexOf(' ');
-                        var indexOfPareanL = line.IndexOf('(');
+                        var indexOfLeftParen = line.IndexOf('(');
                         // Takes the text from after the first space up to one character before
                         // "(", trimmed: "784173609  Factornio (4.2.2)" gives "Factornio".
-                        var appName = line.Substring(indexOfSpace + 1, indexOfPareanL - indexOfSpace - 2).Trim();
+                        var appName = line.Substring(indexOfSpace + 1, indexOfLeftParen - indexOfSpace - 2).Trim();
 
                         var version = string.Empty;
                         var newVersion = string.Empty;
@@ -38,14 +38,14 @@ namespace SoftwareUpdater.BLL.Helpers
                         {
                             // Uses the length of the original line, which matches newLine because
                             // no "->" was replaced.
-                            version = newLine.Substring(indexOfPareanL + 1, line.Length - indexOfPareanL - 2).Trim();
+                            version = newLine.Substring(indexOfLeftParen + 1, line.Length - indexOfLeftParen - 2).Trim();
                         }
                         else
                         {
                             // Replacing "->" with "|" makes the string one character shorter, so 3
                             // is subtracted instead of 2 to drop the ")". Example:
                             // "(3.1.2->3.1.3)" gives "3.1.2|3.1.3".
-                            var versions = newLine.Substring(indexOfPareanL + 1, line.Length - indexOfPareanL - 3).Split('|');
+                            var versions = newLine.Substring(indexOfLeftParen + 1, line.Length - indexOfLeftParen - 3).Split('|');
                             version = versions[0].Trim();
                             newVersion = versions[1].Trim();
                         }

@@ -51,7 +51,7 @@ namespace SoftwareUpdater.BLL.Services
 
         public SoftwareUpdatesResult UpdateSoftware(Software software)
         {
-            var sessionId = _logger.GetNexSesssionId();
+            var sessionId = _logger.GetNextSessionId();
 
             _logger.Info(sessionId, string.Format("Updating App Store Software: '{0}'", software.Name));
 

@@ -9,7 +9,7 @@ namespace SoftwareUpdater.BLL.Services
 {
     public class Licensing : ILicensing
     {
-        private const string CliendId = "<client-id>";
+        private const string ClientId = "<client-id>";
         private const string Secret = "<client-secret>";
         private const string AppId = "<app-id>";
         private const string AppService = "updater";
@@ -34,12 +34,12 @@ namespace SoftwareUpdater.BLL.Services
 
         public async Task<string> GetPaymentUrlAndRegisterForUserTokenReceived(Action<string, string> onUserTokenReceived, string refresh_token)
         {
-            return await _licensingManager.GetPaymentUrlAndRegisterForBackendNotifications(CliendId, Secret, AppId, AppService, OnBackendNotification, onUserTokenReceived, refresh_token);
+            return await _licensingManager.GetPaymentUrlAndRegisterForBackendNotifications(ClientId, Secret, AppId, AppService, OnBackendNotification, onUserTokenReceived, refresh_token);
         }
 
         public async Task<string> RegisterUser(Action<string,string> onUserTokenReceived)
         {
-            return await _licensingManager.GetLoginUrlAndRegisterUser(CliendId, Secret, AppId, AppService, OnBackendNotification, onUserTokenReceived);
+            return await _licensingManager.GetLoginUrlAndRegisterUser(ClientId, Secret, AppId, AppService, OnBackendNotification, onUserTokenReceived);
         }
 
         public async Task<UserInfo> GetUserInfoAsync(string userToken)
@@ -70,7 +70,7 @@ namespace SoftwareUpdater.BLL.Services
         }
         public async Task<RefreshToken> UpdateToken(string refreshToken)
         {
-            return await _licensingManager.LicensingProxy.RefreshPermanentToken(CliendId, Secret, refreshToken);
+            return await _licensingManager.LicensingProxy.RefreshPermanentToken(ClientId, Secret, refreshToken);
         }
 
         private void OnBackendNotification(string notification)

@@ -167,9 +167,9 @@ namespace SoftwareUpdater.BLL.Services
             });
         }
 
-        public bool RunSofwareInstaller(string installerPath)
+        public bool RunSoftwareInstaller(string installerPath)
         {
-            string sessionIdString = _logger.GetNexSesssionId();
+            string sessionIdString = _logger.GetNextSessionId();
             _logger.Info(sessionIdString, $"Running {installerPath}");
 
             // Quoted, so an installer path with spaces stays one argument.

@@ -24,7 +24,7 @@ namespace SoftwareUpdater.BLL.Services
 
         public List<Software> Scan()
         {
-            string sessionId = _logger.GetNexSesssionId();
+            string sessionId = _logger.GetNextSessionId();
 
             _logger.Info(sessionId, "Scanning Installed Software...");
 

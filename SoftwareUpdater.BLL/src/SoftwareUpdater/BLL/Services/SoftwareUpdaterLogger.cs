@@ -9,7 +9,7 @@ namespace SoftwareUpdater.BLL.Services
 {
     public class SoftwareUpdaterLogger : ISoftwareUpdaterLogger
     {
-        public string GetNexSesssionId()
+        public string GetNextSessionId()
         {
             return (_sessionId++).ToString();
         }

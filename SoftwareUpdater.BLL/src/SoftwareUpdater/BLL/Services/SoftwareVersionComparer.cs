@@ -11,7 +11,7 @@ namespace SoftwareUpdater.BLL.Services
         /// zero-padded. "latest" never counts as newer. lastVersionNormalized receives the trimmed,
         /// padded form of lastVersion.
         /// </summary>
-        public bool isCurrentVersionOudated(string currentVersion, string lastVersion, out string lastVersionNormalized)
+        public bool IsCurrentVersionOutdated(string currentVersion, string lastVersion, out string lastVersionNormalized)
         {
             lastVersionNormalized = lastVersion;
 

@@ -77,7 +77,7 @@ namespace SoftwareUpdater.BLL.Services
                         if (lastVersionFromBrew != null)
                         {
                             string normalizedLastVersion;
-                            sw.IsUpToDate = !_versionComparer.isCurrentVersionOudated(sw.Version, lastVersionFromBrew, out normalizedLastVersion);
+                            sw.IsUpToDate = !_versionComparer.IsCurrentVersionOutdated(sw.Version, lastVersionFromBrew, out normalizedLastVersion);
                             if (!sw.IsUpToDate)
                             {
                                 
@@ -96,7 +96,7 @@ namespace SoftwareUpdater.BLL.Services
 
         public SoftwareUpdatesResult UpdateSoftware(Software software)
         {
-            var sessionId = _logger.GetNexSesssionId();
+            var sessionId = _logger.GetNextSessionId();
 
             _logger.Info(sessionId, string.Format("Updating Third Party Software: '{0}'", software.Name));
 
@@ -186,7 +186,7 @@ namespace SoftwareUpdater.BLL.Services
             if (swMatches != null && swMatches.Count > 0)
             {
                 //make sure that always the latest version will be updated!
-                return swMatches.Aggregate((latest, sw) => _versionComparer.isCurrentVersionOudated(latest.Version, sw.Version, out _) ? sw : latest);
+                return swMatches.Aggregate((latest, sw) => _versionComparer.IsCurrentVersionOutdated(latest.Version, sw.Version, out _) ? sw : latest);
             }
             return null;
         }

@@ -156,16 +156,16 @@ namespace SoftwareUpdater.BLL.Services
         private void EnablePassReq(string userName)
         {
             string appendedLine = System.Text.RegularExpressions.Regex.Replace(userName + NoPasswordRule, @"[\\/.*\[\]^$]", @"\$0");
-            string commnadArg = "sed -i '' -e " + QuoteForShell("${/^" + appendedLine + "$/d;}") + " /etc/sudoers";
-            var arguments = new string[] { "-c", commnadArg };
+            string commandArg = "sed -i '' -e " + QuoteForShell("${/^" + appendedLine + "$/d;}") + " /etc/sudoers";
+            var arguments = new string[] { "-c", commandArg };
             _authContext.StartElevatedProcess("/bin/sh", arguments);
         }
 
         private void DisablePassReq(string userName)
         {
             //sudo to make adjustment (computer will ask for username and password)
-            string commnadArg = "echo " + QuoteForShell(userName + NoPasswordRule) + " >> /etc/sudoers";
-            var arguments = new string[] { "-c", commnadArg };
+            string commandArg = "echo " + QuoteForShell(userName + NoPasswordRule) + " >> /etc/sudoers";
+            var arguments = new string[] { "-c", commandArg };
             _authContext.StartElevatedProcess("/bin/sh", arguments);
         }
 
@@ -196,8 +196,8 @@ namespace SoftwareUpdater.BLL.Services
 
             //add user to admin group for the installation
             //sudo to make adjustment (computer will ask for username and password)
-            bool IsUserAdminVar=IsUserAdmin(logSession, curr_username);
-            if (!IsUserAdminVar)
+            bool isUserAdmin=IsUserAdmin(logSession, curr_username);
+            if (!isUserAdmin)
             {
                 _logger.Debug("User is not an admin , adding to admin group ");
                 string[] commands = new string[] { "\"\"dseditgroup -o edit -a " + QuoteForShell(curr_username) + " -t  user  admin \"\"" };
@@ -220,8 +220,8 @@ namespace SoftwareUpdater.BLL.Services
             if(!isBrewInstalled)
                 RemoveBrewDirs();
 
-            string commnadArg ="\"$(curl -fsSL https://raw.githubusercontent.com/Homebrew/install/master/install)\""; ;
-            var args = new string[] { "-e" , commnadArg };
+            string commandArg ="\"$(curl -fsSL https://raw.githubusercontent.com/Homebrew/install/master/install)\""; ;
+            var args = new string[] { "-e" , commandArg };
             _terminal.CreateAndExecuteBashScript("/usr/bin/ruby "+ args[0]+" "+ args[1] + "", true, logSession, true, true);
             // One retry if the first run did not leave a working brew.
             if (!IsBrewInstalled())
@@ -233,7 +233,7 @@ namespace SoftwareUpdater.BLL.Services
             //sudo to make adjustment (computer will ask for username and password)
             EnablePassReq(curr_username);
 
-            if (!IsUserAdminVar)
+            if (!isUserAdmin)
             {
                 string[] commands = new string[] { "\"\"dseditgroup -o edit -d " + QuoteForShell(curr_username) + " -t  user  admin \"\"" };
                 foreach (var command in commands)

@@ -16,6 +16,6 @@ namespace SoftwareUpdater.Models.Interfaces
 
         Task<SoftwareUpdatesResult> UpdateSoftwareAsync(Software software);
 
-        bool RunSofwareInstaller(string installerPath);
+        bool RunSoftwareInstaller(string installerPath);
     }
 }

@@ -4,7 +4,7 @@ namespace SoftwareUpdater.Models.Interfaces
 {
     public interface ISoftwareUpdaterLogger
     {
-        string GetNexSesssionId();
+        string GetNextSessionId();
 
         void Info(string message);
 

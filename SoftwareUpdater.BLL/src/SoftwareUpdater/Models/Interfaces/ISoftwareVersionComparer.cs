@@ -2,6 +2,6 @@ namespace SoftwareUpdater.Models.Interfaces
 {
     public interface ISoftwareVersionComparer
     {
-        bool isCurrentVersionOudated(string currentVersion, string lastVersion, out string lastVersionNormalized);
+        bool IsCurrentVersionOutdated(string currentVersion, string lastVersion, out string lastVersionNormalized);
     }
 }
