@@ -186,9 +186,7 @@ namespace DradeZo
 
 				if (receiveResult.MessageType == WebSocketMessageType.Text)
 			{
-						string responseString = Encoding.UTF8.GetString(buffer.Array, 0, receiveResult.Count);
-
-						return responseString;
+						return Encoding.UTF8.GetString(buffer.Array, 0, receiveResult.Count);
 			}
 		  }
 		  else
@@ -603,9 +601,7 @@ namespace DradeZo
 				var receiveResult = readWaitTask.Result;
 				if (receiveResult.MessageType == WebSocketMessageType.Text)
 			{
-						string responseString = Encoding.UTF8.GetString(buffer.Array, 0, receiveResult.Count);
-
-						return responseString;
+						return Encoding.UTF8.GetString(buffer.Array, 0, receiveResult.Count);
 
 			}
 		}

@@ -288,7 +288,7 @@ namespace SoftwareUpdater.UI.Views
             try
             {
                 outdatedSoftwareViewModel = _viewModel.OutdatedSoftwareList.Find(sw => sw.Name == softwareName);
-                (MixPanelEventTracker.Instance)
+                MixPanelEventTracker.Instance
                      .TrackEvent("Swu App Deploy Start", new Dictionary<string, string> { { "App", softwareName }, { "State", "Active" }, { "Command", "Swu App Click" }, { "Type" , "BETA" }});
                 // Throws a null reference when no row matches softwareName. The catch below then
                 // logs it, and because the view model is null no label is changed.
@@ -302,7 +302,7 @@ namespace SoftwareUpdater.UI.Views
                 {
                     await RunSoftwareInstallerAsync(outdatedSoftwareViewModel);
                 }
-                (MixPanelEventTracker.Instance)
+                MixPanelEventTracker.Instance
                      .TrackEvent("Swu App Deploy End", new Dictionary<string, string> { { "App", softwareName }, { "State", "Active" }, { "Command", "Swu App Click" }, { "Type", "BETA" } });
 
             }
@@ -320,7 +320,7 @@ namespace SoftwareUpdater.UI.Views
                 //- 
                 //- Track telemetry
                 //-
-                (MixPanelEventTracker.Instance)
+                MixPanelEventTracker.Instance
                      .TrackEvent("Swu App Deploy Error", new Dictionary<string, string> { { "App", softwareName }, { "State", "Active" }, { "Command", "Swu App Deploy Error" }, { "Type", "BETA" } });
             }
         }

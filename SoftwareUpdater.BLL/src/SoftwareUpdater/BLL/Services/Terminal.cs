@@ -85,8 +85,7 @@ namespace SoftwareUpdater.BLL.Services
             {
                 try
                 {
-                    var res = Execute(command, arguments, logCommand, sessionId, logStandardOutput, logStandardError);
-                    return res;
+                    return Execute(command, arguments, logCommand, sessionId, logStandardOutput, logStandardError);
                 }
                 catch (Exception ex)
                 {

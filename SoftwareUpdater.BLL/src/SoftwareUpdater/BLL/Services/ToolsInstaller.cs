@@ -145,8 +145,7 @@ namespace SoftwareUpdater.BLL.Services
             TerminalCommandResult result = _terminal.CreateAndExecuteBashScript("groups " + QuoteForShell(username), true, logSession, true, true);
             char[] delimiter = { ' ', '\n' };
             // Splits the groups output on spaces and line ends and looks for an exact "admin" token.
-            var isAdmin = (Array.IndexOf(result.StandardOutput.Split(delimiter), "admin") != -1);
-            return isAdmin;
+            return Array.IndexOf(result.StandardOutput.Split(delimiter), "admin") != -1;
         }
 
         /// <summary>
@@ -220,7 +219,7 @@ namespace SoftwareUpdater.BLL.Services
             if(!isBrewInstalled)
                 RemoveBrewDirs();
 
-            string commandArg ="\"$(curl -fsSL https://raw.githubusercontent.com/Homebrew/install/master/install)\""; ;
+            string commandArg ="\"$(curl -fsSL https://raw.githubusercontent.com/Homebrew/install/master/install)\"";
             var args = new string[] { "-e" , commandArg };
             _terminal.CreateAndExecuteBashScript("/usr/bin/ruby "+ args[0]+" "+ args[1] + "", true, logSession, true, true);
             // One retry if the first run did not leave a working brew.
