@@ -1,5 +1,6 @@
 using SoftwareUpdater.BLL.Telemetry;
 using SoftwareUpdater.Models.Entities;
+using SoftwareUpdater.Models.Enums;
 using SoftwareUpdater.UI.ViewModels;
 using Xamarin.Forms.Xaml;
 using System;
@@ -102,7 +103,7 @@ namespace SoftwareUpdater.UI
 
             // No null checks here, unlike the check above: _repository and AppData must be set or
             // this throws.
-            if (_repository.AppData.ColorSchemeSelected == 1)
+            if (_repository.AppData.ColorSchemeSelected == (int)ColorSchemeSelected.ProColorScheme)
             {
                 _viewModel.SetProColors();
             }
@@ -263,7 +264,7 @@ namespace SoftwareUpdater.UI
         {
             // A ColorSchemeSelected value of 1 selects the pro palette, the same test as
             // CreateViewModel.
-            _viewModel.SelectMySoftware(_repository.AppData?.ColorSchemeSelected == 1);
+            _viewModel.SelectMySoftware(_repository.AppData?.ColorSchemeSelected == (int)ColorSchemeSelected.ProColorScheme);
             
             viewUpdates.IsVisible = false;
             viewSoftware.IsVisible = true;
@@ -273,7 +274,7 @@ namespace SoftwareUpdater.UI
 
         public void OnUpdatesTapped(object sender, EventArgs e)
         {
-            _viewModel.SelectUpdates(_repository.AppData?.ColorSchemeSelected == 1);
+            _viewModel.SelectUpdates(_repository.AppData?.ColorSchemeSelected == (int)ColorSchemeSelected.ProColorScheme);
 
             viewUpdates.IsVisible = true;
             viewSoftware.IsVisible = false;
@@ -283,7 +284,7 @@ namespace SoftwareUpdater.UI
 
         public void OnHistoryTapped(object sender, EventArgs e)
         {
-            _viewModel.SelectHistory(_repository.AppData?.ColorSchemeSelected == 1);
+            _viewModel.SelectHistory(_repository.AppData?.ColorSchemeSelected == (int)ColorSchemeSelected.ProColorScheme);
 
             viewUpdates.IsVisible = false;
             viewSoftware.IsVisible = false;
@@ -343,7 +344,7 @@ namespace SoftwareUpdater.UI
         {
             return Task.Run(() =>
             {
-                if (colorScheme == 1)
+                if (colorScheme == (int)ColorSchemeSelected.ProColorScheme)
                 {
                     _viewModel.SetProColors();
                 }

@@ -8,6 +8,7 @@ namespace SoftwareUpdater.UI.Views
 
     using SoftwareUpdater.Models;
     using SoftwareUpdater.Models.Entities;
+    using SoftwareUpdater.Models.Enums;
     using SoftwareUpdater.Models.Interfaces;
     using SoftwareUpdater.UI.Services;
     using SoftwareUpdater.UI.ViewModels;
@@ -314,7 +315,7 @@ namespace SoftwareUpdater.UI.Views
             {
                 // Scheme id 1 selects the pro colours; every other id falls back to the free
                 // colours.
-                if (colorScheme == 1)
+                if (colorScheme == (int)ColorSchemeSelected.ProColorScheme)
                 {
                     this._viewModel.SetProColors();
                 }

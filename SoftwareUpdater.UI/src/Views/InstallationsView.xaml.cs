@@ -1,4 +1,5 @@
 using SoftwareUpdater.BLL.Telemetry;
+using SoftwareUpdater.Models.Enums;
 using SoftwareUpdater.Models.Interfaces;
 using SoftwareUpdater.UI.Services;
 using SoftwareUpdater.UI.ViewModels;
@@ -66,7 +67,7 @@ namespace SoftwareUpdater.UI.Views
 				IsConfirmButtonVisible = false
 			};
 
-			if (_repository?.AppData?.ColorSchemeSelected == 1)
+			if (_repository?.AppData?.ColorSchemeSelected == (int)ColorSchemeSelected.ProColorScheme)
 			{
 				_viewModel.SetProColors();
 			}

@@ -96,7 +96,7 @@ namespace SoftwareUpdater.UI.Views
 			_eventsDispatcher.OnColorSchemeChanged += _eventsDispatcher_OnColorSchemeChanged;
 			// Scheme id 1 maps to the "pro" colors and every other id to the "free" colors, both
 			// here and in the handlers below.
-			if (_repository?.AppData?.ColorSchemeSelected == 1)
+			if (_repository?.AppData?.ColorSchemeSelected == (int)ColorSchemeSelected.ProColorScheme)
 			{
 				_viewModel.SetProColors();
 			}
@@ -108,7 +108,7 @@ namespace SoftwareUpdater.UI.Views
 
 		private void _eventsDispatcher_OnColorSchemeChanged(int schemeId)
 		{
-			if (schemeId == 1)
+			if (schemeId == (int)ColorSchemeSelected.ProColorScheme)
 			{
 				_viewModel.SetProColors();
 			}
@@ -222,7 +222,7 @@ namespace SoftwareUpdater.UI.Views
 			// Applies the colors on a worker thread, not the UI thread.
 			return Task.Run(()=>
 			{
-				if (colorScheme == 1)
+				if (colorScheme == (int)ColorSchemeSelected.ProColorScheme)
 				{
 					_viewModel.SetProColors();
 				}

@@ -97,7 +97,7 @@ namespace SoftwareUpdater.UI.Views
             }
             // Scheme 1 selects the pro colours, and any other value or missing data selects the
             // free colours.
-            if (_repository?.AppData?.ColorSchemeSelected == 1)
+            if (_repository?.AppData?.ColorSchemeSelected == (int)ColorSchemeSelected.ProColorScheme)
             {
                 _viewModel.SetProColors();
             }
@@ -702,7 +702,7 @@ namespace SoftwareUpdater.UI.Views
                 };
                 //- 
                 //- Color scheme
-                if (_repository?.AppData?.ColorSchemeSelected == 1)
+                if (_repository?.AppData?.ColorSchemeSelected == (int)ColorSchemeSelected.ProColorScheme)
                 {
                     softwareModel.SetProColors();
                 } 
@@ -771,7 +771,7 @@ namespace SoftwareUpdater.UI.Views
         {
             return Task.Run(() =>
             {
-                if (colorScheme == 1)
+                if (colorScheme == (int)ColorSchemeSelected.ProColorScheme)
                 {
                     _viewModel.SetProColors();
                 }
@@ -784,7 +784,7 @@ namespace SoftwareUpdater.UI.Views
                 {
                 //- 
                 //- Color scheme
-                    if (colorScheme == 1)
+                    if (colorScheme == (int)ColorSchemeSelected.ProColorScheme)
                     {
                         softwareViewModel.SetProColors();
                     }
